@@ -1,0 +1,22 @@
+namespace seldelio.sm3.intern
+{
+    /// <summary>
+    /// Numeric ids for device parameters. They run from 0 to 12 without gaps.
+    /// </summary>
+    class DeviceParameterIDs
+    {
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS = 0;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME = 1;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST = 2;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_CURRENT = 3;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_VOLTAGE = 4;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_STATE = 5;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGER_ONOFF = 6;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_KEYPAD_ONOFF = 7;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_KEYPAD_CODE = 8;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DISPLAY_TEST_PATTERN = 9;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DEVICE_TYPE = 10;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_SOFTWARE_VERSION = 11;
+        public const int SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_ASSEMBLY_OPTION = 12;
+    }
+}

@@ -1,0 +1,24 @@
+namespace seldelio.sm3.intern
+{
+	public class InputInfo
+	{
+	    public UnitType unitType { get; private set; }
+	    public float minValue { get; private set; }
+	    public float maxValue { get; private set; }
+	    public float sfValue { get; private set; }
+	    public float stValue { get; private set; }
+	    public float afValue { get; private set; }
+	    public float atValue { get; private set; }
+
+	    public InputInfo( UnitType unitType, float minValue, float maxValue, float sfValue, float stValue, float afValue, float atValue )
+	    {
+	        this.unitType = unitType;
+	        this.minValue = minValue;
+	        this.maxValue = maxValue;
+	        this.sfValue = sfValue;
+	        this.stValue = stValue;
+	        this.afValue = afValue;
+	        this.atValue = atValue;
+	    }
+	}
+}

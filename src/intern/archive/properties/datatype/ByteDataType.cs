@@ -1,0 +1,79 @@
+using System;
+using ILOG.J2CsMapping.Reflect;
+using seldelio.sm3.intern.archive.properties.type;
+using seldelio.sm3.intern.archive.properties;
+
+namespace seldelio.sm3.intern.archive.properties.datatype
+{
+    public class ByteDataType : AbstractPrimitiveDataType
+    {
+        public ByteDataType(System.String id) : base(id)
+        {
+        }
+
+        public override DataType getType()
+        {
+            return DataType.BYTE;
+        }
+
+        /// <summary>
+        /// An absent key returns 0, which cannot be told apart from a stored 0.
+        /// </summary>
+        public System.Byte getByte(IProperties properties, System.String key)
+        {
+            if (!properties.ContainsKey(key))
+                return (System.Byte)0;
+            System.Byte byte_ren = properties.getByte(key, (System.Byte)0);
+            verifyValue(byte_ren);
+            return byte_ren;
+        }
+
+        public void setByte(System.Byte b, IProperties properties, System.String key)
+        {
+            verifyValue(b);
+            properties.putByte(key, b);
+        }
+
+        protected internal override System.Object computeDefaultValue()
+        {
+            try
+            {
+                System.Byte x = 0;
+                verifyValue(x);
+                return x;
+            }
+            catch (System.ArgumentException)
+            {
+            }
+            return null;
+        }
+
+        public override System.Object parse(System.String value_Renamed)
+        {
+            try
+            {
+                System.Byte b;
+                try
+                {
+                    // Decimal is tried first. On failure the text is read as hex with an optional
+                    // "0x" prefix, so "ff" gives 255. An out-of-range value raises
+                    // OverflowException, which is not wrapped.
+                    b = System.Byte.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                }
+                catch (System.FormatException)
+                {
+                    // try parsing hexa decimal
+                    if (value_Renamed.StartsWith("0x"))
+                        value_Renamed = value_Renamed.Substring(2);
+                    b = System.Byte.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+                }
+                verifyValue(b);
+                return b;
+            }
+            catch (System.FormatException fe)
+            {
+                throw new System.ArgumentException(fe.Message, fe);
+            }
+        }
+    }
+}
