@@ -3,7 +3,6 @@ namespace seldelio.sm3
 	using OnlineMode = seldelio.sm3.onlinemode.OnlineMode;
 	using OnlineModeCallback = seldelio.sm3.onlinemode.OnlineModeCallback;
 	using ParameterMode = seldelio.sm3.parametermode.ParameterMode;
-	using AccessLevel = seldelio.sm3.productionmode.AccessLevel;
 	using DeviceType = seldelio.sm3.productionmode.DeviceType;
 	using PartitionType = seldelio.sm3.productionmode.PartitionType;
 	using ProductionMode = seldelio.sm3.productionmode.ProductionMode;

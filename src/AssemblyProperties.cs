@@ -18,7 +18,8 @@ namespace seldelio.sm3 {
             var versionAttribute =
                 Assembly.GetExecutingAssembly().GetCustomAttributes(typeof (AssemblyVersionAttribute), true).
                     FirstOrDefault() as AssemblyVersionAttribute;
-            return versionAttribute == null ? null : versionAttribute.Version;
+            // The compiler keeps AssemblyVersion in the assembly name, not as an attribute.
+            return versionAttribute == null ? Assembly.GetExecutingAssembly().GetName().Version.ToString() : versionAttribute.Version;
         }
 
         public static string getAssemblyTitle() {

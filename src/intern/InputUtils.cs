@@ -6,7 +6,7 @@ namespace seldelio.sm3.intern
 	{
 		public static string getInputType(DeviceType deviceType, int channelType, InputInfo[] inputInfos)
 		{
-		    if ((int) deviceType == (int) DeviceType.ST_01)
+		    if ((int) deviceType == (int) DeviceType.ANALOG)
             {
                 switch (channelType)
                 {

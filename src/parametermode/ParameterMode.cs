@@ -585,7 +585,7 @@ namespace seldelio.sm3.parametermode
                 float scaleValue = rcInputAnswer.readFloat();
                 float offsetValue = rcInputAnswer.readFloat();
 
-                inputinfo[i] = new InputInfo(unitType, afValue, atValue, minValue, maxValue, scaleValue, offsetValue);
+                inputinfo[i] = new InputInfo(unitType, minValue, maxValue, scaleValue, offsetValue, afValue, atValue);
             }
 
             XmlDocument xmlSettings = new XmlDocument();
@@ -787,7 +787,7 @@ namespace seldelio.sm3.parametermode
                     float lowerRange, upperRange;
                     // For mA inputs the range is the aux value range; for other types it is the
                     // device's minimum and maximum.
-                    if (inputinfo[i].unitType == UnitType.mA)
+                    if (inputinfo[i].unitType == UnitType.EXTERNAL)
                     {
                         lowerRange = inputinfo[i].afValue;
                         upperRange = inputinfo[i].atValue;
@@ -980,13 +980,13 @@ namespace seldelio.sm3.parametermode
                     // The limits follow the connected device's version, not the XML. DEVICE_SM_V1
                     // allows up to 2 sensors and DEVICE_B_V1 up to 4. Any other version has no
                     // upper bound here, and 0 is rejected for all.
-                    if (maxSensors > MAX_ANALOG_SENSORS && m_deviceVersion == (byte)DeviceType.DEVICE_SM_V1)
+                    if (maxSensors > MAX_ANALOG_SENSORS && m_deviceVersion == (byte)DeviceType.ANALOG)
                     {
                         throw new ArgumentException("analog device maximal sensors parameter to large: " + maxSensors
                                         + ", maximal allowed: " + MAX_ANALOG_SENSORS
                         , "settings");
                     }
-                    if (maxSensors > MAX_CAN_SENSORS && m_deviceVersion == (byte)DeviceType.DEVICE_B_V1)
+                    if (maxSensors > MAX_CAN_SENSORS && m_deviceVersion == (byte)DeviceType.CAN)
                     {
                         throw new ArgumentException("can device maximal sensors parameter to large: " + maxSensors
                                         + ", maximal allowed: " + MAX_CAN_SENSORS
@@ -1022,13 +1022,13 @@ namespace seldelio.sm3.parametermode
 
                     // Same scheme for channels per sensor: at most 2 for DEVICE_SM_V1 and 4 for
                     // DEVICE_B_V1.
-                    if (maxChannels > MAX_CHANNELS_PER_ANALOG_SENSOR && m_deviceVersion == (byte)DeviceType.DEVICE_SM_V1)
+                    if (maxChannels > MAX_CHANNELS_PER_ANALOG_SENSOR && m_deviceVersion == (byte)DeviceType.ANALOG)
                     {
                         throw new ArgumentException("analog device maximal channels per sensor parameter to large: " + maxChannels
                                         + ", maximal allowed: " + MAX_CHANNELS_PER_ANALOG_SENSOR
                         , "settings");
                     }
-                    if (maxChannels > MAX_CHANNELS_PER_CAN_SENSOR && m_deviceVersion == (byte)DeviceType.DEVICE_B_V1)
+                    if (maxChannels > MAX_CHANNELS_PER_CAN_SENSOR && m_deviceVersion == (byte)DeviceType.CAN)
                     {
                         throw new ArgumentException("can device maximal channels per sensor parameter to large: " + maxChannels
                                         + ", maximal allowed: " + MAX_CHANNELS_PER_CAN_SENSOR

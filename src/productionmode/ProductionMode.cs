@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using ILOG.J2CsMapping.NIO;
 using seldelio.sm3.intern;
 using seldelio.sm3.intern.archive;
 using seldelio.sm3.intern.archive.jcar;
@@ -43,7 +42,7 @@ namespace seldelio.sm3.productionmode
         internal ProductionMode(ISM3Device device, String password)
         {
             m_device = (AbstractSM3Device)device;
-            RemoteCommand rcEnter = new RemoteCommand(RemoteCommand.ENTER_PRODUCTION_MODE);
+            RemoteCommand rcEnter = new RemoteCommand(RemoteCommandIDs.COMMAND_START_PRODUCTION_MODE);
             rcEnter.writeASCIIString(password);
             m_device.writeCommandWaitForReponse(rcEnter);
 
@@ -299,7 +298,7 @@ namespace seldelio.sm3.productionmode
                 // production mode.
                 m_device.writePartition(PartitionType.FACTORY_SETTINGS, tlvValue);
 
-                RemoteCommand rcExit = new RemoteCommand(RemoteCommand.EXIT_PRODUCTION_MODE);
+                RemoteCommand rcExit = new RemoteCommand(RemoteCommandIDs.COMMAND_STOP_PRODUCTION_MODE);
                 m_device.writeCommandWaitForReponse(rcExit);
                 // The device is cleared before exitProductionMode, so a second Dispose does
                 // nothing and later calls throw, even if the exit call fails.
@@ -328,8 +327,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.ASSEMBLY_OPTION);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_ASSEMBLY_OPTION);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return (HardwareAssemblyOption)index;
@@ -341,8 +340,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BACKLIGHT_BRIGHTNESS);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -354,8 +353,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BACKLIGHT_BACKUP);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -367,8 +366,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BATTERY_LEVEL);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_CURRENT);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -380,8 +379,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BATTERY_STATE);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_STATE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -393,8 +392,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BATTERY_VOLTAGE);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_VOLTAGE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -428,8 +427,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.DISPLAY_CONTRAST);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -448,7 +447,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentOutOfRangeException("channelType");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_RAW_VALUE);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_DISPLAY_VALUE);
             rc.writeInt(channelType);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             ushort size = result.readUShort();
@@ -510,7 +509,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
             rc.writeInt(8);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
@@ -550,7 +549,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_SENSOR_PARAMETER);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_SENSOR_PARAMETER);
             rc.writeInt(parameterIndex);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
@@ -572,8 +571,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.SW_VERSION);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_SOFTWARE_VERSION);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             String index = result.readUTF8String();
             return index;
@@ -585,8 +584,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.GET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.CHARGE_STATE);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGER_ONOFF);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             // Any nonzero reply counts as charging.
@@ -599,7 +598,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.DEVICE_RESET_MIN_MAX);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_RESET_MINMAX);
             m_device.writeCommandWaitForReponse(rc);
         }
 
@@ -616,8 +615,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentOutOfRangeException("brightness");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BACKLIGHT_BRIGHTNESS);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
             rc.writeInt(brightness);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -632,8 +631,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentOutOfRangeException("time");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.BACKLIGHT_BACKUP);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
             rc.writeInt(time);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -679,8 +678,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentOutOfRangeException("contrast");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.DISPLAY_CONTRAST);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
             rc.writeInt(contrast);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -691,8 +690,8 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_PRODUCTION_MODE_SETTING);
-            rc.writeInt((int)ProductionModeSetting.DISPLAY_TEST_PATTERN);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
+            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DISPLAY_TEST_PATTERN);
             rc.writeInt((int)testPattern);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -770,7 +769,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_PRODUCTION_MODE_SETTING);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
             rc.writeInt(7);
             rc.writeInt(enabled ? 1 : 0);
             m_device.writeCommandWaitForReponse(rc);
@@ -821,7 +820,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new InvalidOperationException("production mode not active");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_SENSOR_PARAMETER);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_SENSOR_PARAMETER);
             rc.writeInt(parameterIndex);
             rc.writeInt(value);
             m_device.writeCommandWaitForReponse(rc);
@@ -855,7 +854,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentException("Date time before " + REF_DATE, "dateTime");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.SET_SYSTEM_DATE_TIME);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DATETIME);
             rc.writeLong(((long)((dateTime - REF_DATE).TotalMilliseconds)));
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -873,7 +872,7 @@ namespace seldelio.sm3.productionmode
             {
                 throw new System.ArgumentException("Parameter to long", "data");
             }
-            RemoteCommand rc = new RemoteCommand(RemoteCommand.WRITE_TEST_USB_PORT);
+            RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_TEST_USB);
             rc.writeUTF8String(data);
             // The same command is resent every 100 ms for as long as the port reports not ready.
             // There is no retry limit, so the call blocks until the port answers or another

@@ -201,7 +201,7 @@ namespace seldelio.sm3.intern.archive.jcar
             // Maps each full path, written with a leading separator, to its entry so later
             // children can locate their parent.
             IDictionary<String, JCAREntry> fileNameJCAREntryMap = new Dictionary<String, JCAREntry>();
-            m_rootEntry = new JCAREntry("/", null, m_compress);
+            m_rootEntry = new JCAREntry("/", (Stream)null, m_compress);
             m_rootEntry.setCreationDate(m_creationDate);
 
             fileNameJCAREntryMap.Add("/", m_rootEntry);
@@ -241,7 +241,7 @@ namespace seldelio.sm3.intern.archive.jcar
                     if (fileNameInputStream.Value == null)
                     {//is null ==> file is dir
 
-                        JCAREntry childDirEntry = new JCAREntry(leafEntryName, null, m_compress);
+                        JCAREntry childDirEntry = new JCAREntry(leafEntryName, (Stream)null, m_compress);
                         childDirEntry.setCreationDate(m_creationDate);
 
                         // The dictionary indexer throws KeyNotFoundException for an unknown
@@ -1014,7 +1014,7 @@ namespace seldelio.sm3.intern.archive.jcar
                 {
                     // ENTRY_TYPE_DIRECTORY
 
-                    JCAREntry dirEntry = new JCAREntry(fileName, null, false);
+                    JCAREntry dirEntry = new JCAREntry(fileName, (Stream)null, false);
 
                     int numberOfChilds = dataReader.ReadInt();
 

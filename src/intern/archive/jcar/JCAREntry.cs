@@ -207,7 +207,7 @@ namespace seldelio.sm3.intern.archive.jcar
             //bit 0-4: day
             int bits = (date.Day & 0x1F);
             //bit 5-8: month
-            bits |= (((date.Month + 1) << 5) & 0x1E0);
+            bits |= ((date.Month << 5) & 0x1E0);
             //bit 9-15: year - 1980
             bits |= (((date.Year - 1980) << 9) & 0xFE00);
             return bits;

@@ -4,7 +4,6 @@ using System.Linq;
 using seldelio.sm3.intern.archive.properties;
 using seldelio.sm3.intern.archive.properties.datatype;
 using seldelio.sm3.intern.archive.properties.intern;
-using ILOG.J2CsMapping.NIO;
 using ILOG.J2CsMapping.Text;
 using ILOG.J2CsMapping.Util;
 

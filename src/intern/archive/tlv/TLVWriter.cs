@@ -171,7 +171,7 @@ namespace seldelio.sm3.intern.archive.tlv
 			{
 				try
 				{
-					mappingProperties.Load(mappingFile.OpenRead());
+					using (Stream mappingStream = mappingFile.OpenRead()) mappingProperties.Load(mappingStream);
 				}
 				catch (Exception e)
 				{
@@ -183,7 +183,7 @@ namespace seldelio.sm3.intern.archive.tlv
             IDictionary<string, object> tlv = new Dictionary<string, object>();
 			try
 			{
-				sw = new StreamWriter(mappingFile.OpenWrite(), System.Text.Encoding.GetEncoding(ENCODING));
+				sw = new StreamWriter(mappingFile.Create(), System.Text.Encoding.GetEncoding(ENCODING));
                 foreach(KeyValuePair<string, object> e in properties)
                 {
                     string keyString = e.Key;
@@ -256,7 +256,7 @@ namespace seldelio.sm3.intern.archive.tlv
             {
                 try
                 {
-                    mappingProperties.Load(mappingFile.OpenRead());
+                    using (Stream mappingStream = mappingFile.OpenRead()) mappingProperties.Load(mappingStream);
                 }
                 catch(Exception e)
                 {
@@ -269,7 +269,7 @@ namespace seldelio.sm3.intern.archive.tlv
 			try
 			{
 				StreamReader properties = new StreamReader(propertiesFile.OpenRead(), System.Text.Encoding.GetEncoding(ENCODING));
-				sw = new StreamWriter(mappingFile.OpenWrite(), System.Text.Encoding.GetEncoding(ENCODING));
+				sw = new StreamWriter(mappingFile.Create(), System.Text.Encoding.GetEncoding(ENCODING));
 				while (!properties.EndOfStream)
 				{
 					string propertyAndValue = properties.ReadLine();

@@ -1,4 +1,4 @@
-namespace seldelio.sm3.intern.archive.fileformat.archiv {
+namespace seldelio.sm3.intern.archive.fileformat.archive {
     /// <summary>
     /// Only needed for ndoc as namespace summary.
     /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using ILOG.J2CsMapping.Reflect;
 using seldelio.sm3.intern.archive.properties.type;
 using seldelio.sm3.intern.archive.properties;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ILOG.J2CsMapping.Reflect;
 using seldelio.sm3.intern.archive.properties.type;
 using seldelio.sm3.intern.archive.properties;
 namespace seldelio.sm3.intern.archive.properties.datatype

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using seldelio.sm3.intern.archive.properties;
 using seldelio.sm3.intern.archive.properties.datatype;
-using ILOG.J2CsMapping.NIO;
 using ILOG.J2CsMapping.Text;
 using ILOG.J2CsMapping.Util;
 

@@ -1,0 +1,6 @@
+using System;
+
+namespace seldelio.sm3 {
+    public class CommandFailedException : Exception {
+    }
+}
