@@ -1,15 +1,19 @@
 using System;
-using System.Text;
+using System.Threading;
 using seldelio.sm3;
+using seldelio.sm3.onlinemode;
+using seldelio.sm3.parametermode;
 using seldelio.sm3.productionmode;
 using SM3StandIn;
 
 namespace seldelio.sm3.example
 {
     /// <summary>
-    /// dotnet run --project example -- [--simulated] SERIAL
-    /// Finds the SM3 of that USB serial number and shows what it holds. With --simulated, a
-    /// stand-in device of that serial number is put into the device list first.
+    /// dotnet run --project example -- [--simulated] SERIAL [PASSWORD]
+    /// Finds the SM3 of that USB serial number and shows what it holds: its user settings,
+    /// measurements and a few online values, and with the production password a few
+    /// production-mode values. With --simulated, a stand-in device of that serial number (whose
+    /// password is "factory") is put into the device list first.
     /// </summary>
     public static class Program
     {
@@ -19,7 +23,7 @@ namespace seldelio.sm3.example
             int next = simulated ? 1 : 0;
             if (args.Length <= next)
             {
-                Console.Error.WriteLine("usage: example [--simulated] SERIAL");
+                Console.Error.WriteLine("usage: example [--simulated] SERIAL [PASSWORD]");
                 return 2;
             }
             string serial = args[next];
@@ -42,6 +46,32 @@ namespace seldelio.sm3.example
                 Console.WriteLine("device type:   " + device.getDeviceType());
                 byte[] header = device.readPartition(PartitionType.USER_SETTINGS, 8);
                 Console.WriteLine("user settings partition starts: " + BitConverter.ToString(header));
+
+                ParameterMode parameterMode = device.enterParameterMode();
+                Console.WriteLine(parameterMode.readUserSettings());
+                Console.WriteLine(parameterMode.readMeasurements());
+                device.exitParameterMode();
+
+                int values = 0;
+                device.enterOnlineMode(TimeSpan.FromMilliseconds(200), delegate (string xml, OnlineModeErrorCode errorCode) {
+                    Console.WriteLine("online (" + errorCode + "): " + xml);
+                    Interlocked.Increment(ref values);
+                });
+                while (values < 3)
+                    Thread.Sleep(50);
+                device.exitOnlineMode();
+
+                if (args.Length > next + 1)
+                {
+                    ProductionMode productionMode = device.enterProductionMode(args[next + 1]);
+                    Console.WriteLine("software version: " + productionMode.getSoftwareVersion());
+                    Console.WriteLine("battery voltage:  " + productionMode.getBatteryVoltage());
+                    Console.WriteLine("battery charging: " + productionMode.isBatteryCharging());
+                    Console.WriteLine("display contrast: " + productionMode.getDisplayContrast());
+                    Console.WriteLine("display value 1:  " + string.Join(" ", productionMode.getDisplayValue(1)));
+                    Console.WriteLine("serial (factory): " + productionMode.getSerialNumber());
+                    device.exitProductionMode();
+                }
             }
             finally
             {

@@ -40,6 +40,7 @@ namespace SM3StandIn
             m_password = password;
             m_partitions[PartitionType.USER_SETTINGS] = createUserSettings();
             initChannels();
+            initReportedParameters();
         }
 
         /// <summary>
