@@ -4,6 +4,31 @@ namespace seldelio.sm3.intern
 
 	internal static class InputUtils
 	{
+		/// <summary>
+		/// One command per input index, 0 to 15. The answer fields must be read in this order.
+		/// </summary>
+		public static InputInfo[] readInputInfos(AbstractSM3Device device)
+		{
+			InputInfo[] inputinfo = new InputInfo[16];
+			for (int i = 0; i < 16; ++i)
+			{
+				RemoteCommand rcInput = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_INPUT_INFO);
+				rcInput.writeInt(i);
+				RemoteCommand rcInputAnswer = device.writeCommandWaitForReponse(rcInput);
+
+				UnitType unitType = (UnitType)rcInputAnswer.readInt();
+				float afValue = rcInputAnswer.readFloat();
+				float atValue = rcInputAnswer.readFloat();
+				float minValue = rcInputAnswer.readFloat();
+				float maxValue = rcInputAnswer.readFloat();
+				float scaleValue = rcInputAnswer.readFloat();
+				float offsetValue = rcInputAnswer.readFloat();
+
+				inputinfo[i] = new InputInfo(unitType, minValue, maxValue, scaleValue, offsetValue, afValue, atValue);
+			}
+			return inputinfo;
+		}
+
 		public static string getInputType(DeviceType deviceType, int channelType, InputInfo[] inputInfos)
 		{
 		    if ((int) deviceType == (int) DeviceType.ANALOG)

@@ -38,7 +38,7 @@ namespace seldelio.sm3.onlinemode
         private readonly TimeSpan m_interval;
         private readonly OnlineModeCallback m_callBack;
         private readonly DeviceType m_deviceType;
-        private readonly InputInfo[] m_inputInfos = new InputInfo[16];
+        private readonly InputInfo[] m_inputInfos;
         private readonly Thread m_thread;
         private readonly object m_sync = new object();
         private bool m_running = true;
@@ -50,24 +50,8 @@ namespace seldelio.sm3.onlinemode
             this.m_callBack = callBack;
             this.m_deviceType = m_device.getDeviceType();
 
-            // The input infos name each channel and give its unit, read as readUserSettings reads
-            // them.
-            for (int i = 0; i < 16; ++i)
-            {
-                RemoteCommand rcInput = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_INPUT_INFO);
-                rcInput.writeInt(i);
-                RemoteCommand rcInputAnswer = m_device.writeCommandWaitForReponse(rcInput);
-
-                UnitType unitType = (UnitType)rcInputAnswer.readInt();
-                float afValue = rcInputAnswer.readFloat();
-                float atValue = rcInputAnswer.readFloat();
-                float minValue = rcInputAnswer.readFloat();
-                float maxValue = rcInputAnswer.readFloat();
-                float scaleValue = rcInputAnswer.readFloat();
-                float offsetValue = rcInputAnswer.readFloat();
-
-                m_inputInfos[i] = new InputInfo(unitType, minValue, maxValue, scaleValue, offsetValue, afValue, atValue);
-            }
+            // The input infos name each channel and give its unit.
+            this.m_inputInfos = InputUtils.readInputInfos(m_device);
 
             // The interval goes to the device in microseconds, the unit of its other times.
             RemoteCommand rcStart = new RemoteCommand(RemoteCommandIDs.COMMAND_START_ONLINE_MODE);

@@ -568,25 +568,8 @@ namespace seldelio.sm3.parametermode
             }
 
             // read inputinfos
-            InputInfo[] inputinfo = new InputInfo[16];
-            // One command per input index, 0 to 15. The answer fields must be read in this order.
             // The answers only feed the XML and are not stored.
-            for (int i = 0; i < 16; ++i)
-            {
-                RemoteCommand rcInput = new RemoteCommand(0xC08C);
-                rcInput.writeInt(i);
-                RemoteCommand rcInputAnswer = m_device.writeCommandWaitForReponse(rcInput);
-
-                UnitType unitType = (UnitType)rcInputAnswer.readInt();
-                float afValue = rcInputAnswer.readFloat();
-                float atValue = rcInputAnswer.readFloat();
-                float minValue = rcInputAnswer.readFloat();
-                float maxValue = rcInputAnswer.readFloat();
-                float scaleValue = rcInputAnswer.readFloat();
-                float offsetValue = rcInputAnswer.readFloat();
-
-                inputinfo[i] = new InputInfo(unitType, minValue, maxValue, scaleValue, offsetValue, afValue, atValue);
-            }
+            InputInfo[] inputinfo = InputUtils.readInputInfos(m_device);
 
             XmlDocument xmlSettings = new XmlDocument();
 

@@ -71,9 +71,16 @@ namespace seldelio.sm3.intern.archive.fileformat.archive
             new ArchiverPropertyDescriptor(JCAR5Constants.STR_JCAR5_PROPERTY_PROFILE_REVISION, JCAR5Constants.TAG_PLATFORM_PROFILE_REVSION, DataType.STRING)
         };
 
-        private static bool isJCAR5(FileFormat format)
+        /// <summary>
+        /// The first descriptor of the format that matches, or null.
+        /// </summary>
+        private static ArchiverPropertyDescriptor find(FileFormat format, Predicate<ArchiverPropertyDescriptor> match)
         {
-            return format.getFileType() == FileType.JCAR && JCARVersion.JCAR_5.Equals(format.getVersion());
+            if (format.getFileType() != FileType.JCAR || !JCARVersion.JCAR_5.Equals(format.getVersion()))
+            {
+                return null;
+            }
+            return Array.Find(JCAR5_PROPERTIES, match);
         }
 
         /// <summary>
@@ -81,17 +88,7 @@ namespace seldelio.sm3.intern.archive.fileformat.archive
         /// </summary>
         public static ArchiverPropertyDescriptor getPropertyDescriptor(FileFormat format, int tag)
         {
-            if (isJCAR5(format))
-            {
-                foreach (ArchiverPropertyDescriptor descriptor in JCAR5_PROPERTIES)
-                {
-                    if (descriptor.getTag() == tag)
-                    {
-                        return descriptor;
-                    }
-                }
-            }
-            return null;
+            return find(format, descriptor => descriptor.getTag() == tag);
         }
 
         /// <summary>
@@ -99,17 +96,7 @@ namespace seldelio.sm3.intern.archive.fileformat.archive
         /// </summary>
         public static ArchiverPropertyDescriptor getPropertyDescriptor(FileFormat format, String name)
         {
-            if (isJCAR5(format))
-            {
-                foreach (ArchiverPropertyDescriptor descriptor in JCAR5_PROPERTIES)
-                {
-                    if (descriptor.getName().Equals(name))
-                    {
-                        return descriptor;
-                    }
-                }
-            }
-            return null;
+            return find(format, descriptor => descriptor.getName().Equals(name));
         }
     }
 }
