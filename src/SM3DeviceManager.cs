@@ -10,6 +10,7 @@ namespace seldelio.sm3
 	public static class SM3DeviceManager
 	{
 		private static readonly object s_lock = new object();
+		private static readonly object s_openLock = new object();
 		private static readonly Dictionary<string, ISM3Device> s_devices = new Dictionary<string, ISM3Device>();
 		private static DeviceList s_deviceList;
 
@@ -31,12 +32,18 @@ namespace seldelio.sm3
 		/// </summary>
 		public static ISM3Device getDeviceByUSBSerialNumber(string serial)
 		{
-			lock (s_lock)
+			// A device is opened outside the registry lock: a device that fails to open closes
+			// itself, and its threads remove it from the registry, which close waits for.
+			lock (s_openLock)
 			{
-				ISM3Device device;
-				if (s_devices.TryGetValue(serial, out device))
-					return device;
-				DeviceList deviceList = s_deviceList ?? DeviceList.Local;
+				DeviceList deviceList;
+				lock (s_lock)
+				{
+					ISM3Device device;
+					if (s_devices.TryGetValue(serial, out device))
+						return device;
+					deviceList = s_deviceList ?? DeviceList.Local;
+				}
 				foreach (HidDevice hidDevice in deviceList.GetHidDevices())
 				{
 					string hidSerial;
@@ -53,7 +60,10 @@ namespace seldelio.sm3
 					{
 						SM3Device newDevice = new SM3Device(hidDevice);
 						newDevice.open();
-						s_devices[serial] = newDevice;
+						lock (s_lock)
+						{
+							s_devices[serial] = newDevice;
+						}
 						return newDevice;
 					}
 				}
