@@ -29,10 +29,10 @@ namespace seldelio.sm3
 		public override void close()
 		{
 			base.close();
+			SM3DeviceManager.removeDevice(this);
 			if (this.m_stream != null)
 			{
 				this.m_stream.Close();
-				this.m_stream = null;
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace seldelio.sm3.Tests
         }
 
         [Fact]
-        public void a_closed_device_refuses_commands()
+        public void a_closed_device_refuses_commands_and_the_next_lookup_opens_it_again()
         {
             StandInDevice standIn;
             ISM3Device device = StandIn.open(out standIn);
@@ -85,6 +85,10 @@ namespace seldelio.sm3.Tests
 
             Assert.Throws<DeviceDisconnectedException>(() => device.getDeviceType());
             Assert.Throws<DeviceDisconnectedException>(() => device.readPartition(PartitionType.FIRMWARE, 4));
+            ISM3Device found = SM3DeviceManager.getDeviceByUSBSerialNumber(standIn.GetSerialNumber());
+            Assert.NotSame(device, found);
+            Assert.Equal(DeviceType.ANALOG, found.getDeviceType());
+            found.close();
         }
 
         [Fact]

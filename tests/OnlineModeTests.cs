@@ -28,9 +28,9 @@ namespace seldelio.sm3.Tests
                     return calls.Count(which);
             }
 
-            public void waitFor(Func<(string xml, OnlineModeErrorCode code), bool> which, int count)
+            public void waitFor(Func<(string xml, OnlineModeErrorCode code), bool> which, int count, int seconds = 5)
             {
-                for (int i = 0; i < 100 && this.count(which) < count; i++)
+                for (int i = 0; i < seconds * 20 && this.count(which) < count; i++)
                     Thread.Sleep(50);
             }
         }
@@ -51,6 +51,7 @@ namespace seldelio.sm3.Tests
             Assert.Equal(0, standIn.getOnlineInterval());
             Assert.Equal(calls, received.calls.Count);
             Assert.Equal((null, OnlineModeErrorCode.ONLINE_MODE_EXITED), received.calls.Last());
+            Assert.DoesNotContain(received.calls, call => call.code == OnlineModeErrorCode.DEVICE_DISCONNECTED);
             List<XmlElement[]> values = received.calls.Where(call => call.xml != null).Select(call =>
             {
                 XmlDocument document = new XmlDocument();
@@ -77,6 +78,23 @@ namespace seldelio.sm3.Tests
             device.close();
 
             Assert.NotNull(received.calls.First(call => call.code == OnlineModeErrorCode.BATTERY_LOW).xml);
+        }
+
+        [Fact]
+        public void a_device_lost_in_online_mode_reports_disconnected_then_exited()
+        {
+            StandInDevice standIn;
+            ISM3Device device = StandIn.open(out standIn);
+            Received received = new Received();
+
+            device.enterOnlineMode(TimeSpan.FromMilliseconds(100), received.callBack);
+            received.waitFor(call => call.xml != null, 2);
+            standIn.setAnswering(false);
+            received.waitFor(call => call.code == OnlineModeErrorCode.ONLINE_MODE_EXITED, 1, 60);
+
+            Assert.Equal(new[] { OnlineModeErrorCode.DEVICE_DISCONNECTED, OnlineModeErrorCode.ONLINE_MODE_EXITED },
+                received.calls.Where(call => call.xml == null).Select(call => call.code));
+            Assert.Throws<DeviceDisconnectedException>(() => device.getDeviceType());
         }
 
         [Fact]

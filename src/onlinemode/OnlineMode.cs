@@ -76,7 +76,7 @@ namespace seldelio.sm3.onlinemode
                 }
                 catch (DeviceDisconnectedException)
                 {
-                    callBack(null, OnlineModeErrorCode.DEVICE_DISCONNECTED);
+                    // The lost device has been closed, which disposes this mode: Dispose reports it.
                     return;
                 }
                 catch (Exception)
@@ -172,7 +172,8 @@ namespace seldelio.sm3.onlinemode
 
         /// <summary>
         /// Stops polling, stops online mode on the device while it is open, calls back
-        /// ONLINE_MODE_EXITED and leaves online mode. A second Dispose does nothing.
+        /// DEVICE_DISCONNECTED when the device is lost, then ONLINE_MODE_EXITED, and leaves online
+        /// mode. A second Dispose does nothing.
         /// </summary>
         public virtual void Dispose()
         {
@@ -199,6 +200,7 @@ namespace seldelio.sm3.onlinemode
             }
             catch (DeviceDisconnectedException)
             {
+                m_callBack(null, OnlineModeErrorCode.DEVICE_DISCONNECTED);
             }
             m_device = null;
             m_callBack(null, OnlineModeErrorCode.ONLINE_MODE_EXITED);
