@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using seldelio.sm3.intern.archive;
 using seldelio.sm3.intern.archive.jcar;
@@ -35,6 +36,21 @@ namespace seldelio.sm3.Tests
             Assert.Equal(~tlv.Length, readInt(tlv, 12));
             Assert.Equal((int)System.IO.Hashing.Crc32.HashToUInt32(section), readInt(tlv, 16));
             Assert.Equal(section, tlv[20..]);
+            Assert.Equal(tlv, TLVWriter.createTLV(properties));
+        }
+
+        [Fact]
+        public void two_byte_tlv_data_reads_back_into_a_default_container()
+        {
+            TLVContainer written = new TLVContainer(TLVTypeLength.TWO_BYTE);
+            written.add(0x0101, Enumerable.Range(1, 300).Select(i => (byte)i).ToArray());
+            written.add(0x0102);
+            written.add(0x0103, "ab");
+            TLVContainer read = new TLVContainer();
+
+            read.read(written.toByteData());
+
+            Assert.Equal(written.toByteData(), read.toByteData());
         }
 
         private static byte[] createArchive(IProperties properties)
@@ -64,6 +80,28 @@ namespace seldelio.sm3.Tests
             // entry dates: years since 1980, month 1 to 12, day
             Assert.Equal((29 << 9) | (12 << 5) | 31, new JCAREntry("/", (Stream)null, false).create16BitDate(new DateTime(2009, 12, 31)));
             Assert.Equal("languages", new JCAR5Archive().getProperties(new MemoryStream(archive)).get("258", null));
+        }
+
+        [Fact]
+        public void an_entry_reads_a_file_and_stores_compressed_content_as_raw_blocks()
+        {
+            byte[] data = Enumerable.Range(0, 600).Select(i => (byte)(i * 3 + 1)).ToArray();
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, data);
+            MemoryStream expected = new MemoryStream();
+            foreach (int value in new[] { 600, 2, 12, 12 + 512, 12 + 600 })
+            {
+                expected.Write(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value });
+            }
+            expected.Write(data);
+
+            JCAREntry fromFile = new JCAREntry("a.bin", new FileInfo(file), false);
+            JCAREntry compressed = new JCAREntry("a.bin", new MemoryStream(data), true);
+
+            File.Delete(file);
+            Assert.Equal(data, ((MemoryStream)fromFile.getContent()).ToArray());
+            // uncompressed size, block count, the block offsets (no flag: stored raw), end offset
+            Assert.Equal(expected.ToArray(), ((MemoryStream)compressed.getContent()).ToArray());
         }
 
         [Fact]
@@ -125,6 +163,27 @@ namespace seldelio.sm3.Tests
             }
             finally
             {
+                File.Delete(mappingFile);
+            }
+        }
+
+        [Fact]
+        public void a_properties_file_maps_its_property_lines_and_a_missing_one_throws()
+        {
+            string propertiesFile = Path.GetTempFileName();
+            string mappingFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".map");
+            File.WriteAllText(propertiesFile, "# device texts\n\nurl = a=b\ncontrast = 50\n");
+            try
+            {
+                IDictionary<string, object> tlv = TLVWriter.generateTLVWithMapping(propertiesFile, mappingFile);
+
+                Assert.Equal(new Dictionary<string, object> { { "0x0000", "a=b" }, { "0x0001", "50" } }, tlv);
+                Assert.Equal("url = 0x0000\ncontrast = 0x0001\n", File.ReadAllText(mappingFile));
+                Assert.Throws<FileNotFoundException>(() => TLVWriter.generateTLVWithMapping(propertiesFile + ".missing", mappingFile));
+            }
+            finally
+            {
+                File.Delete(propertiesFile);
                 File.Delete(mappingFile);
             }
         }

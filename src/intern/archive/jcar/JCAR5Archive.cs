@@ -836,7 +836,7 @@ namespace seldelio.sm3.intern.archive.jcar
             {
                 throw new ArchiverException(MessageFormat.Format(JCAR5Archive.MSG_INVALID_ARCHIVE_SIZE, new Object[]{m_archiveSize, ~integrityArchiveSize}));
             }
-            ((IDictionary<string, object>)m_properties).Add("archive.size", m_archiveSize);
+            ((IDictionary<string, object>)m_properties)["archive.size"] = m_archiveSize;
 
 
             // read data offset position, ignore

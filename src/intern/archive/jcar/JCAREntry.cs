@@ -84,7 +84,7 @@ namespace seldelio.sm3.intern.archive.jcar
             m_headerSize = FIXED_HEADER_SIZE;
             m_byteContent = new byte[0];
             m_memoryAlignment = 4;
-            if (!file.IsReadOnly)
+            if (file.Exists && !canRead(file))
             {
                 throw new System.IO.IOException(ILOG.J2CsMapping.Text.MessageFormat.Format(MSG_EXCEPTION_FILE_NOT_READABLE, new System.Object[]{
 				file.Name}));
@@ -137,6 +137,19 @@ namespace seldelio.sm3.intern.archive.jcar
 
             m_content = inputStream;
             prepareContentData();
+        }
+
+        private static bool canRead(FileInfo file)
+        {
+            try
+            {
+                file.OpenRead().Dispose();
+                return true;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
         }
 
         private int getUTF8ByteSize(System.String s)
@@ -276,12 +289,13 @@ namespace seldelio.sm3.intern.archive.jcar
                 }
 
                 Array.Copy(input, pos, decompressedBlock, 0, currentBlockSize);
-                // A block whose stored size is not below its raw size is copied as raw bytes and
-                // its size is tagged with the flag bit.
-                if (compressedBlockSize[i] >= currentBlockSize)
+                // A block with no compressed bytes (no UCL compressor is at hand, so every size
+                // stays 0) or whose stored size is not below its raw size is copied as raw bytes,
+                // without the flag bit, which marks compressed blocks only.
+                if (compressedBlockSize[i] == 0 || compressedBlockSize[i] >= currentBlockSize)
                 {
                     System.Array.Copy(input, pos, compressedBlocks[i], 0, currentBlockSize);
-                    compressedBlockSize[i] = currentBlockSize | BLOCKSIZE_COMPRESSION_FLAG;
+                    compressedBlockSize[i] = currentBlockSize;
                 }
                 pos += blockSize;
             }
@@ -573,7 +587,7 @@ namespace seldelio.sm3.intern.archive.jcar
 
         public System.String toString()
         {
-            return m_name + "(childs: " + m_childEntries.Count + ")";
+            return m_name + "(childs: " + (m_childEntries == null ? 0 : m_childEntries.Count) + ")";
         }
     }
 

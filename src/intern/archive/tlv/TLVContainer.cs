@@ -568,9 +568,10 @@ namespace seldelio.sm3.intern.archive.tlv
         public void read(byte[] tlvData)
         {
             int length = tlvData.Length;
-            if(length >= 2 && tlvData[length - 2] + tlvData[length - 1] == TLV_SECTION_TERMINATION_2)
+            if(length >= 2 && (tlvData[length - 2] << 8 | tlvData[length - 1]) == TLV_SECTION_TERMINATION_2)
             {
                 m_typeLength = TLVTypeLength.TWO_BYTE;
+                m_currentTypeByteLength = 2;
                 for(int i = 0; i < length - 2; )
                 {
                     int type = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) << 8 | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
@@ -580,12 +581,12 @@ namespace seldelio.sm3.intern.archive.tlv
                     } 
 
                     checkRemaining(2, length - i);
-                    int entryLength = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
+                    int entryLength = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) << 8 | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
                     if(entryLength > 0)
                     {
                         checkRemaining(entryLength, length - i);
                         byte[] entryData = new byte[entryLength];
-                        System.Array.Copy(tlvData, i, entryData, 0, entryLength - 1);
+                        System.Array.Copy(tlvData, i, entryData, 0, entryLength);
                         i += entryLength;
                         add(type, entryData);
                     }
@@ -594,7 +595,6 @@ namespace seldelio.sm3.intern.archive.tlv
                         if(entryLength == 0)
                         {
                             add(type);
-                            i++;
                         }
                     }
                 }
@@ -602,6 +602,7 @@ namespace seldelio.sm3.intern.archive.tlv
             else
             {
                 m_typeLength = TLVTypeLength.ONE_BYTE;
+                m_currentTypeByteLength = 1;
                 for(int i = 0; i < length - 2; )
                 {
                     int type = ((tlvData[i++])&TLV_SECTION_TERMINATION_1);

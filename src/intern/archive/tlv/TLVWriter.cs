@@ -10,6 +10,7 @@ namespace seldelio.sm3.intern.archive.tlv
 	using seldelio.sm3.intern.archive.fileformat.archive;
 	using IProperties = seldelio.sm3.intern.archive.properties.IProperties;
     using System;
+    using System.Net;
     using seldelio.sm3.intern.archive.fileformat;
 
     /// <summary>
@@ -97,13 +98,14 @@ namespace seldelio.sm3.intern.archive.tlv
             int fileSize = HEADER_FILE_SIZE + tlvSection.Length;
             Crc32 crc = new Crc32();
             crc.ComputeHash(tlvSection);
-            jctf.AddRange(BitConverter.GetBytes(JCTF_MAGIC));
-			jctf.AddRange(BitConverter.GetBytes(FORMAT_MAJOR));
-            jctf.AddRange(BitConverter.GetBytes( FORMAT_MINOR));
-            jctf.AddRange(BitConverter.GetBytes(fileSize));
-            jctf.AddRange(BitConverter.GetBytes(fileSize ^ -1));
+            // Header fields are big-endian, as DataOutputStream writes them in the stream overload.
+            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(JCTF_MAGIC)));
+			jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(FORMAT_MAJOR)));
+            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(FORMAT_MINOR)));
+            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize)));
+            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize ^ -1)));
             int crcValue = (int)crc.CrcValue & unchecked((int)0XFFFFFFFF);
-            jctf.AddRange(BitConverter.GetBytes(crcValue));
+            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(crcValue)));
             jctf.AddRange(tlvSection);
             return jctf.ToArray();
         }
@@ -176,6 +178,7 @@ namespace seldelio.sm3.intern.archive.tlv
 				catch (Exception e)
 				{
 					Console.Error.WriteLine(e.StackTrace);
+					throw;
 				}
 			}
 
@@ -213,6 +216,7 @@ namespace seldelio.sm3.intern.archive.tlv
 			catch (Exception e)
 			{
 				Console.Error.WriteLine(e.StackTrace);
+				throw;
 			}
 			finally
 			{
@@ -261,6 +265,7 @@ namespace seldelio.sm3.intern.archive.tlv
                 catch(Exception e)
                 {
                     Console.Error.WriteLine(e.StackTrace);
+                    throw;
                 }
             }
 
@@ -268,12 +273,18 @@ namespace seldelio.sm3.intern.archive.tlv
 			IDictionary<string, object> tlv = new Dictionary<string, object>();
 			try
 			{
-				StreamReader properties = new StreamReader(propertiesFile.OpenRead(), System.Text.Encoding.GetEncoding(ENCODING));
+				using StreamReader properties = new StreamReader(propertiesFile.OpenRead(), System.Text.Encoding.GetEncoding(ENCODING));
 				sw = new StreamWriter(mappingFile.Create(), System.Text.Encoding.GetEncoding(ENCODING));
 				while (!properties.EndOfStream)
 				{
 					string propertyAndValue = properties.ReadLine();
-					string[] propertyAndValueArray = propertyAndValue.Split(KEY_VALUE_DELIMITER);
+					// Only the first delimiter splits, so a value may hold '=' itself; a line
+					// without one (blank or comment) holds no property.
+					string[] propertyAndValueArray = propertyAndValue.Split(KEY_VALUE_DELIMITER, 2);
+					if (propertyAndValueArray.Length < 2)
+					{
+						continue;
+					}
 					string keyString = propertyAndValueArray[0].Trim();
 
 					string hexValue = null;
@@ -296,12 +307,13 @@ namespace seldelio.sm3.intern.archive.tlv
                     }
                        
                     sw.Write(keyString + " = " + tlvKeyString + NEW_LINE);
-					tlv.Add(tlvKeyString, propertyAndValueArray[1]);
+					tlv.Add(tlvKeyString, propertyAndValueArray[1].Trim());
 				}
 			}
 			catch(Exception e)
 			{
 				Console.Error.WriteLine(e.StackTrace);
+				throw;
 			}
 			finally
 			{
