@@ -17,7 +17,7 @@ namespace seldelio.sm3
 		protected const int outputReportId = 2;
 		protected System.Collections.Generic.Queue<byte> inStream = new System.Collections.Generic.Queue<byte>();
 		protected System.Collections.Generic.Queue<byte> outStream = new System.Collections.Generic.Queue<byte>();
-		private System.Collections.Generic.Dictionary<int, CommandCallBack> inCommandCallbacks = new System.Collections.Generic.Dictionary<int, CommandCallBack>();
+		private System.Collections.Generic.IDictionary<int, CommandCallBack> inCommandCallbacks = new System.Collections.Concurrent.ConcurrentDictionary<int, CommandCallBack>();
 		protected string m_softwareVersion;
 		protected string m_usbSerialNumber;
 		protected bool m_isCompatible;
@@ -225,7 +225,8 @@ namespace seldelio.sm3
 			byte[] data = new byte[length];
 			int writeOffset = 0;
 			// Each reply may hold fewer bytes than asked for, so the remaining length is requested
-			// again. A length of 0 sends nothing.
+			// again. A length of 0 sends nothing; an empty reply ends the read, and the bytes it
+			// did not bring stay 0.
 			while (length > 0)
 			{
 				RemoteCommand newCommand = new RemoteCommand(0xc08a);
@@ -234,6 +235,8 @@ namespace seldelio.sm3
 				RemoteCommand response = this.writeCommandWaitForReponse(newCommand);
 				byte[] responseData = response.getData();
 				int responsedataLen = responseData.Length;
+				if (responsedataLen == 0)
+					break;
 				System.Array.Copy(responseData, 0, data, writeOffset, responsedataLen);
 				writeOffset += responsedataLen;
 				length -= responsedataLen;

@@ -56,6 +56,9 @@ namespace seldelio.sm3.Tests
             Assert.Equal(data, device.readPartition(PartitionType.RECORDING_1, 3000));
             Assert.Equal(data, standIn.getPartition(PartitionType.RECORDING_1));
             Assert.Equal(firmware, standIn.getPartition(PartitionType.FIRMWARE));
+            // a reply with no bytes ends the read
+            standIn.answerNextWith(0xC08A, 0);
+            Assert.Equal(new byte[3000], device.readPartition(PartitionType.RECORDING_1, 3000));
             device.close();
         }
 

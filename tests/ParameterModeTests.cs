@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -38,8 +39,19 @@ namespace seldelio.sm3.Tests
         {
             StandInDevice standIn;
             ISM3Device device = StandIn.open(out standIn, DeviceType.CAN);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // a decimal comma culture: the XML keeps the decimal point
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
-            string xml = device.enterParameterMode().readUserSettings();
+            string xml;
+            try
+            {
+                xml = device.enterParameterMode().readUserSettings();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             XmlElement settings = load(xml).DocumentElement;
             Assert.Equal("1", settings["deviceVersion"].InnerText);
@@ -47,7 +59,7 @@ namespace seldelio.sm3.Tests
             Assert.Equal("50", settings["contrast"].InnerText);
             Assert.Equal("30", settings["autopowerTime"].InnerText);
             // pressure and temperature give their min and max, the mA input its aux range
-            Assert.Equal(new[] { "CAN1 bar -1 600", "CAN1T °C -20 120", "CAN2 % 0 100" },
+            Assert.Equal(new[] { "CAN1 bar -1 600", "CAN1T °C -20.5 120", "CAN2 % 0 100" },
                 settings["SMInputDescriptions"].ChildNodes.Cast<XmlElement>().Select(input =>
                     input["inputType"].InnerText + " " + input["unit"].InnerText + " " + input["lowerRange"].InnerText + " " + input["upperRange"].InnerText));
             Assert.Equal(csOf(xml).ToString(), settings["cs"].InnerText);

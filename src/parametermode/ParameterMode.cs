@@ -781,11 +781,11 @@ namespace seldelio.sm3.parametermode
                         upperRange = inputinfo[i].maxValue;
                     }
                     XmlElement xmlInputLowerRange = xmlSettings.CreateElement(LOWER_RANGE_ELEMENT_NAME);
-                    xmlInputLowerRange.AppendChild(xmlSettings.CreateTextNode(Convert.ToString(lowerRange)));
+                    xmlInputLowerRange.AppendChild(xmlSettings.CreateTextNode(Convert.ToString(lowerRange, cultureInfo)));
                     xmlInput.AppendChild(xmlInputLowerRange);
 
                     XmlElement xmlInputUpperRange = xmlSettings.CreateElement(UPPER_RANGE_ELEMENT_NAME);
-                    xmlInputUpperRange.AppendChild(xmlSettings.CreateTextNode(Convert.ToString(upperRange)));
+                    xmlInputUpperRange.AppendChild(xmlSettings.CreateTextNode(Convert.ToString(upperRange, cultureInfo)));
                     xmlInput.AppendChild(xmlInputUpperRange);
                 }
             }

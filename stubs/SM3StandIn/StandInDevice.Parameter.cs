@@ -45,7 +45,7 @@ namespace SM3StandIn
             for (int i = 0; i < 16; i++)
                 m_inputInfos[i] = (UnitType.UNKNOWN, new float[6]);
             m_inputInfos[0] = (UnitType.PRESSURE, new float[] { 0, 0, -1, 600, 1, 0 });
-            m_inputInfos[1] = (UnitType.TEMPERATURE, new float[] { 0, 0, -20, 120, 1, 0 });
+            m_inputInfos[1] = (UnitType.TEMPERATURE, new float[] { 0, 0, -20.5f, 120, 1, 0 });
             m_inputInfos[4] = (UnitType.EXTERNAL, new float[] { 0, 100, 4, 20, 1, 0 });
             m_channelValues[1] = 12.5f;
             m_channelValues[2] = 21.5f;

@@ -11,7 +11,7 @@ namespace seldelio.sm3.intern.image {
         /// direction are rejected.
         /// </summary>
         public static byte[] create1BitJcifData(byte[] sourceData) {
-            var bitmap = new Bitmap(new MemoryStream(sourceData));
+            using var bitmap = new Bitmap(new MemoryStream(sourceData));
             var height = bitmap.Height;
             var width = bitmap.Width;
 
