@@ -6,6 +6,8 @@ using System.Text;
 using seldelio.sm3.intern.archive;
 using seldelio.sm3.intern.archive.jcar;
 using seldelio.sm3.intern.archive.properties;
+using seldelio.sm3.intern.archive.properties.datatype;
+using seldelio.sm3.intern.archive.properties.intern;
 using seldelio.sm3.intern.archive.tlv;
 using Xunit;
 
@@ -145,6 +147,38 @@ namespace seldelio.sm3.Tests
             Assert.Equal(42, loaded.getInt("count", 0));
             Assert.Equal(new[] { "en", "de" }, loaded.getList("languages", null));
             Assert.Throws<PropertiesException>(() => PropertiesFactory.createFromData(properties.toBytes()[..10]));
+        }
+
+        [Fact]
+        public void property_paths_with_a_custom_separator_reach_the_same_nodes_and_equal_trees_are_equal()
+        {
+            IProperties first = PropertiesFactory.createEmpty();
+            IProperties node = first.getProperties("compression.mode.ucl", ".");
+            node.put("level", "10");
+            first.putList("languages", new List<string> { "en", "de" });
+            IProperties second = PropertiesFactory.createFromProperties(first);
+
+            Assert.Same(node, first.getProperties("compression.mode.ucl", "."));
+            Assert.Equal(new[] { "mode" }, first.getProperties("compression", ".").getChildrenNames());
+            Assert.True(((Properties)first).exists("compression.mode.ucl", "."));
+            Assert.True(first.Equals(second));
+            second.getProperties("compression/mode/ucl").put("level", "9");
+            Assert.False(first.Equals(second));
+        }
+
+        [Fact]
+        public void data_types_give_their_default_for_an_absent_key_and_a_removed_child_can_come_back()
+        {
+            UShortDataType port = new UShortDataType("port");
+            port.setDefaultValue(8080);
+            CustomDataType group = new CustomDataType("group");
+            group.addChildDataType(port);
+
+            group.removeChildDataType(port);
+            group.addChildDataType(port);
+
+            Assert.Equal(8080, port.getShort(PropertiesFactory.createEmpty(), "port"));
+            Assert.Equal(new IDataType[] { port }, group.getChildren());
         }
 
         [Fact]

@@ -63,7 +63,10 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             lock (m_children)
             {
-                ILOG.J2CsMapping.Collections.Collections.Remove(m_children, dataType);
+                if (ILOG.J2CsMapping.Collections.Collections.Remove(m_children, dataType))
+                {
+                    dataType.setParent(null);
+                }
             }
         }
 
@@ -81,7 +84,8 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (m_defaultValue == null)
             {
-                m_defaultValue = PropertiesFactory.createEmpty();
+                // Built whole before it is published, so another caller never sees it half built.
+                IProperties defaultValue = PropertiesFactory.createEmpty();
                 lock (m_children)
                 {
                     foreach (IDataType child in m_children)
@@ -89,15 +93,16 @@ namespace seldelio.sm3.intern.archive.properties.datatype
                         System.Object d = child.getDefaultValue();
                         if (child is CustomDataType && d is IProperties)
                         {
-                            IProperties nP = m_defaultValue.getProperties(child.getID());
+                            IProperties nP = defaultValue.getProperties(child.getID());
                             nP.putAll((IProperties)d);
                         }
                         else
                         {
-                            m_defaultValue.Add(child.getID(), d);
+                            defaultValue.Add(child.getID(), d);
                         }
                     }
                 }
+                m_defaultValue = defaultValue;
             }
             return m_defaultValue;
         }

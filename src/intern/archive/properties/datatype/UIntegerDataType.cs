@@ -36,9 +36,8 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		/// <returns> the integer property value associated with the given key, or
 		///         the data type's default value if the key is unknown </returns>
 		public int getInteger(IProperties properties, String key) {
-			// An absent key yields 0 without consulting the data type's configured default value.
 			if (!properties.ContainsKey(key))
-				return 0;
+				return (int) Convert.ToInt64(getDefaultValue());
 
 			// The value is read as a long because unsigned 32-bit values above Int32.MaxValue do
 			// not fit in an int.

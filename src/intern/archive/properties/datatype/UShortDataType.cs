@@ -36,9 +36,8 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		/// <returns> the short property value associated with the given key,
 		///         or the data type's default value if the key is unknown </returns>
 		public short getShort(IProperties properties, String key) {
-			// An absent key yields 0 without consulting the data type's configured default value.
 			if (!properties.ContainsKey(key))
-				return 0;
+				return (short) Convert.ToInt32(getDefaultValue());
 
 			int ivalue = properties.getInt(key, 0);
 			verifyValue(ivalue);
@@ -130,7 +129,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 				}
 				verifyValue(val);
 				return val;
-			} catch (FormatException e) {
+			} catch (Exception e) when (e is FormatException || e is OverflowException) {
 				throw new ArgumentException(e.Message, e);
 			}
 		}

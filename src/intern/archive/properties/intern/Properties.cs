@@ -145,8 +145,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 							// The remaining path starts just after the first occurrence of the
 							// token plus one separator. For "a/b/c", token "a" leaves "b/c".
 							int startIdx = path.IndexOf(pathToken) + pathToken.Length + 1;
-							// The recursive call uses the default separators, not separatorChars.
-							return sub.exists(path.Substring(startIdx));
+							return sub.exists(path.Substring(startIdx), separatorChars);
 						}
 						return true;
 					}
@@ -173,7 +172,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			System.Threading.Monitor.Enter(stepperObject7);
 			try {
 				foreach (var sub in m_subPropertyList) {
-					if (sub.Count != 0)
+					if (!sub.IsEmpty())
 						return false;
 				}
 			}
@@ -294,7 +293,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 					if (sub.getName().Equals(pathToken)) {
 						if (st != null && st.HasMoreTokens()) {
 							int startIdx = path.IndexOf(pathToken) + pathToken.Length + 1;
-							result = sub.getProperties(path.Substring(startIdx));
+							result = sub.getProperties(path.Substring(startIdx), separatorChars);
 						}
 						else
 							result = sub;
@@ -312,7 +311,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			node.setParent(this, pathToken);
 			if (st != null && st.HasMoreTokens()) {
 				int startIdx = path.IndexOf(pathToken) + pathToken.Length + 1;
-				return node.getProperties(path.Substring(startIdx));
+				return node.getProperties(path.Substring(startIdx), separatorChars);
 			}
 			return node;
 		}
@@ -591,9 +590,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 				else {
 					List<string> list = new List<string>();
-					// A non-list value is wrapped as a one-element list; a value that is not a
-					// string makes the cast throw.
-					list.Add((string) value_Renamed);
+					// A non-list value is wrapped as a one-element list of its text.
+					list.Add(value_Renamed?.ToString());
 					return list;
 				}
 			}
@@ -910,8 +908,9 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			if (!eProps.getName().Equals(getName())) {
 				return false;
 			}
-			// Dictionary.Equals compares references, so entries are not compared by content.
-			if (!base.Equals(eProps)) {
+			// Entries are compared by content, lists element by element.
+			if (Count != eProps.Count || this.Any(e => !eProps.TryGetValue(e.Key, out var v) || !(Object.Equals(e.Value, v)
+					|| e.Value is IList l && v is IList m && l.Cast<Object>().SequenceEqual(m.Cast<Object>())))) {
 				return false;
 			}
 			String name;
