@@ -9,6 +9,8 @@ namespace seldelio.sm3
 	using CommandCallBack = seldelio.sm3.intern.CommandCallBack;
 	using Compatibility = seldelio.sm3.intern.Compatibility;
 	using RemoteCommand = seldelio.sm3.intern.RemoteCommand;
+	using RemoteCommandIDs = seldelio.sm3.intern.RemoteCommandIDs;
+	using DeviceParameterIDs = seldelio.sm3.intern.DeviceParameterIDs;
 
 	public abstract class AbstractSM3Device : ISM3Device
 	{
@@ -118,7 +120,7 @@ namespace seldelio.sm3
 		{
 			this.checkClosed();
 			this.checkCompatible();
-			RemoteCommand resetMsg = new RemoteCommand(0xc081);
+			RemoteCommand resetMsg = new RemoteCommand(RemoteCommandIDs.COMMAND_RESET);
 			this.writeCommandWaitForReponse(resetMsg);
 			this.close();
 			// Waits 10 s after the reset before looking the device up again by serial. The caller
@@ -135,9 +137,9 @@ namespace seldelio.sm3
 		{
 			this.checkClosed();
 			this.checkCompatible();
-			RemoteCommand newCommand = new RemoteCommand(0xc084);
+			RemoteCommand newCommand = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
 			// Selector 10 asks 0xC084 for the device type; open uses 11 for the software version.
-			newCommand.writeInt(10);
+			newCommand.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DEVICE_TYPE);
 			RemoteCommand response = this.writeCommandWaitForReponse(newCommand);
 			int value = response.readInt();
 			return (DeviceType) value;
@@ -217,7 +219,7 @@ namespace seldelio.sm3
 		protected virtual void checkCompatible()
 		{
 			if (!this.m_isCompatible)
-				throw new DeviceIncompatibleException("Device found: " + this.m_softwareVersion + ", but should be: 00.15");
+				throw new DeviceIncompatibleException("Device found: " + this.m_softwareVersion + ", but should be: " + Compatibility.MINIMAL_DEVICE_SOFTWARE_VERSION);
 		}
 
 		public byte[] readPartition(PartitionType partitionType, int length)
@@ -229,7 +231,7 @@ namespace seldelio.sm3
 			// did not bring stay 0.
 			while (length > 0)
 			{
-				RemoteCommand newCommand = new RemoteCommand(0xc08a);
+				RemoteCommand newCommand = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_PARTITION);
 				newCommand.writeInt((int) partitionType);
 				newCommand.writeInt(length);
 				RemoteCommand response = this.writeCommandWaitForReponse(newCommand);
@@ -250,7 +252,7 @@ namespace seldelio.sm3
 			int dataLen = data.Length;
 			while (writeOffset < dataLen)
 			{
-				RemoteCommand newCommand = new RemoteCommand(0xc08b);
+				RemoteCommand newCommand = new RemoteCommand(RemoteCommandIDs.COMMAND_WRITE_PARTITION);
 				newCommand.writeInt((int) partitionType);
 				// Chunks are at most 1020 bytes. The offset advances by the count the device
 				// reports, so bytes it did not take are sent again. Example: 2500 bytes fully
@@ -268,7 +270,7 @@ namespace seldelio.sm3
 				writeOffset += writtenBytes;
 			}
 			// A write command with only the partition type ends the transfer.
-			RemoteCommand endPacketCommand = new RemoteCommand(0xc08b);
+			RemoteCommand endPacketCommand = new RemoteCommand(RemoteCommandIDs.COMMAND_WRITE_PARTITION);
 			endPacketCommand.writeInt((int) partitionType);
 			this.writeCommandWaitForReponse(endPacketCommand);
 			return writeOffset;
@@ -495,7 +497,7 @@ namespace seldelio.sm3
 						this.writeToDevice(sendBuffer, outputReportLen);
 						break;
 					case 2:
-						endPacketLen = (short)((short) (outputReportLen - 3));
+						endPacketLen = (short) (outputReportLen - 3);
 						sendBuffer[index++] = 0xff;
 						sendBuffer[index++] = 0xff;
 						this.writeToDevice(sendBuffer, outputReportLen);
@@ -585,14 +587,14 @@ namespace seldelio.sm3
 					{
 						try
 						{
-							RemoteCommand checkCommand = new RemoteCommand(0xc0aa);
+							RemoteCommand checkCommand = new RemoteCommand(RemoteCommandIDs.COMMAND_HEART_BEAT);
 							this.writeCommandWaitForReponse(checkCommand);
 						}
 						catch (System.Exception)
 						{
 							// A timeout here has already closed the device, which ends the loop on
 							// its next check.
-							this.inCommandCallbacks.Remove(0xc0aa);
+							this.inCommandCallbacks.Remove(RemoteCommandIDs.COMMAND_HEART_BEAT);
 						}
 					}
 					System.Threading.Thread.Sleep(1000);
@@ -622,8 +624,8 @@ namespace seldelio.sm3
 			this.connectionCheckThread.Name = "ConnectionCheck " + this.m_usbSerialNumber;
 			this.connectionCheckThread.IsBackground = true;
 			this.connectionCheckThread.Start();
-			RemoteCommand readSofwareVersion = new RemoteCommand(0xc084);
-			readSofwareVersion.writeInt(11);
+			RemoteCommand readSofwareVersion = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
+			readSofwareVersion.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_SOFTWARE_VERSION);
 			RemoteCommand response = this.writeCommandWaitForReponse(readSofwareVersion);
 			this.m_softwareVersion = response.readUTF8String();
 			// An incompatible version closes the device again and rethrows to the caller.

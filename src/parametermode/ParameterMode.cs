@@ -211,7 +211,7 @@ namespace seldelio.sm3.parametermode
 
             while (true)
             {
-                RemoteCommand rcRead = new RemoteCommand(0xC091);
+                RemoteCommand rcRead = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_MEASUREMENT_DETAIL);
                 rcRead.writeUTF8String(name);
                 try
                 {
@@ -297,7 +297,7 @@ namespace seldelio.sm3.parametermode
                 throw new InvalidOperationException("parameter mode not active");
             }
 
-            RemoteCommand rcRead = new RemoteCommand(0xC092);
+            RemoteCommand rcRead = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_MEASUREMENTS);
             // The first request carries 1 and every later one 0. After a USBNotReadyException the
             // same request is sent again.
             rcRead.writeByte(RM_STATE_END_OF_DATA);
@@ -330,7 +330,7 @@ namespace seldelio.sm3.parametermode
                     }
 
                     // next fragmant request
-                    rcRead = new RemoteCommand(0xC092);
+                    rcRead = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_MEASUREMENTS);
                     rcRead.writeByte(RM_STATE_NORMAL); //continue reading
                 }
                 catch (USBNotReadyException)
@@ -421,16 +421,16 @@ namespace seldelio.sm3.parametermode
 
                 switch (parameter)
                 {
-                    case 1:
+                    case SettingTags.SETTINGS_STORAGE_TAG_VALUE_TYPE:
                         m_valueType = parameterData.readUInt();
                         break;
-                    case 2:
+                    case SettingTags.SETTINGS_STORAGE_TAG_AUTOPOWER_OFF_TIME:
                         // The device value is divided by 60000000 with truncation, and
                         // writeUserSettings multiplies it back. Example: 1800000000 reads as 30.
                         // 1830000000 also reads as 30 and is written back as 1800000000.
                         m_autoPowerOffTime = parameterData.readULong() / 60000000;
                         break;
-                    case 3:
+                    case SettingTags.SETTINGS_STORAGE_TAG_DISPLAY_CONTRAST:
                         m_displayContrast = parameterData.readByte();
                         // An out-of-range stored contrast is clamped to 100 rather than rejected,
                         // so the XML produced never fails the contrast check in writeUserSettings.
@@ -439,7 +439,7 @@ namespace seldelio.sm3.parametermode
                             m_displayContrast = 100;
                         }
                         break;
-                    case 4:
+                    case SettingTags.SETTINGS_STORAGE_TAG_BACKLIGHT_BRIGHTNESS:
                         // Clamped like contrast. Brightness has no XML element, so it is only kept
                         // and written back.
                         m_backlightBrightness = parameterData.readByte();
@@ -448,120 +448,120 @@ namespace seldelio.sm3.parametermode
                             m_backlightBrightness = 100;
                         }
                         break;
-                    case 5:
+                    case SettingTags.SETTINGS_STORAGE_TAG_BACKLIGHT_TIME:
                         // Divided by 1000000 with truncation. Example: 30000000 reads as 30.
                         m_backlightTime = parameterData.readULong() / 1000000;
                         break;
-                    case 10:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_SF:
                         m_sfValueA = parameterData.readFloat();
                         break;
-                    case 11:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_AF:
                         m_afValueA = parameterData.readFloat();
                         break;
-                    case 12:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_ST:
                         m_stValueA = parameterData.readFloat();
                         break;
-                    case 13:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_AT:
                         m_atValueA = parameterData.readFloat();
                         break;
-                    case 14:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_UNIT:
                         m_unitA = parameterData.readUTF8String();
                         break;
-                    case 15:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_FACTOR:
                         m_factorA = parameterData.readFloat();
                         break;
-                    case 16:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_OFFSET:
                         m_offsetA = parameterData.readFloat();
                         break;
-                    case 17:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_SCALE:
                         m_scaleA = (Scales)parameterData.readUInt();
                         break;
-                    case 20:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_SF:
                         m_sfValueB = parameterData.readFloat();
                         break;
-                    case 21:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_AF:
                         m_afValueB = parameterData.readFloat();
                         break;
-                    case 22:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_ST:
                         m_stValueB = parameterData.readFloat();
                         break;
-                    case 23:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_AT:
                         m_atValueB = parameterData.readFloat();
                         break;
-                    case 24:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_UNIT:
                         m_unitB = parameterData.readUTF8String();
                         break;
-                    case 25:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_FACTOR:
                         m_factorB = parameterData.readFloat();
                         break;
-                    case 26:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_OFFSET:
                         m_offsetB = parameterData.readFloat();
                         break;
-                    case 27:
+                    case SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_SCALE:
                         m_scaleB = (Scales)parameterData.readUInt();
                         break;
-                    case 30:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_0:
                         m_channelType[0] = parameterData.readUInt();
                         break;
-                    case 31:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_1:
                         m_channelType[1] = parameterData.readUInt();
                         break;
-                    case 32:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_2:
                         m_channelType[2] = parameterData.readUInt();
                         break;
-                    case 33:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_3:
                         m_channelType[3] = parameterData.readUInt();
                         break;
-                    case 40:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CALCULATION_TYPE:
                         m_calculationType = parameterData.readUInt();
                         break;
-                    case 50:
+                    case SettingTags.SETTINGS_STORAGE_TAG_PRESSURE_UNIT:
                         m_pressureUnit = parameterData.readUInt();
                         break;
-                    case 51:
+                    case SettingTags.SETTINGS_STORAGE_TAG_TEMPERATURE_UNIT:
                         m_temperatureUnit = parameterData.readUInt();
                         break;
-                    case 52:
+                    case SettingTags.SETTINGS_STORAGE_TAG_FLOW_UNIT:
                         m_flowUnit = parameterData.readUInt();
                         break;
-                    case 53:
+                    case SettingTags.SETTINGS_STORAGE_TAG_SPEED_UNIT:
                         m_speedUnit = parameterData.readUInt();
                         break;
-                    case 54:
+                    case SettingTags.SETTINGS_STORAGE_TAG_POWER_UNIT:
                         m_powerUnit = parameterData.readUInt();
                         break;
-                    case 55:
+                    case SettingTags.SETTINGS_STORAGE_TAG_CODE_UNIT:
                         m_codeUnit = parameterData.readUInt();
                         break;
-                    case 60:
+                    case SettingTags.SETTINGS_STORAGE_TAG_DRIVER_CONFIGURATION_DATA:
                         // Kept as raw bytes and written back unchanged, since no XML element maps
                         // to it.
                         m_driverConfigurationData = parameterData.getData();
                         break;
-                    case 70:
+                    case SettingTags.SETTINGS_STORAGE_TAG_LANGUAGE:
                         m_language = parameterData.readUInt();
                         break;
-                    case 80:
+                    case SettingTags.SETTINGS_STORAGE_TAG_BLINK_INTERVAL:
                         // Divided by 1000 with truncation. Example: 500000 reads as 500, the
                         // default.
                         m_blinkInterval = parameterData.readLong() / 1000;
                         break;
-                    case 90:
+                    case SettingTags.SETTINGS_STORAGE_TAG_MAX_SENSORS:
                         m_maxSensors = parameterData.readUInt();
                         break;
-                    case 91:
+                    case SettingTags.SETTINGS_STORAGE_TAG_MAX_CHANNELS:
                         m_maxChannels = parameterData.readUInt();
                         break;
-                    case 92:
+                    case SettingTags.SETTINGS_STORAGE_TAG_DEVICE_VERSION:
                         m_deviceVersion = parameterData.readByte();
                         break;
-                    case 100:
+                    case SettingTags.SETTINGS_STORAGE_TAG_DATE_FORMAT:
                         m_dateFormat = parameterData.readUInt();
                         break;
-                    case 110:
+                    case SettingTags.SETTINGS_STORAGE_TAG_MASS_STORAGE_INDEX:
                         m_massStorageIndex = parameterData.readUInt();
                         break;
-                    case 111:
+                    case SettingTags.SETTINGS_STORAGE_TAG_MEASUREMENT_FILE_COUNTER:
                         m_measurementFileCounter = parameterData.readUInt();
                         break;
                 }
@@ -583,7 +583,7 @@ namespace seldelio.sm3.parametermode
             xmlProjectProps.SetAttribute(XMLNS_XSD_ATTRIBUTE_NAME, XMLNS_XSD_VALUE);
 
             XmlElement xmlObjVersion = xmlSettings.CreateElement(OBJ_VERSION_ELEMENT_NAME);
-            xmlObjVersion.AppendChild(xmlSettings.CreateTextNode("1"));
+            xmlObjVersion.AppendChild(xmlSettings.CreateTextNode(OBJ_VERSION_VALUE));
             xmlProjectProps.AppendChild(xmlObjVersion);
 
             XmlElement xmlDeviceVersion = xmlSettings.CreateElement(DEVICE_VERSION_ELEMENT_NAME);
@@ -739,7 +739,7 @@ namespace seldelio.sm3.parametermode
                     xmlSMInputDescriptions.AppendChild(xmlInput);
 
                     XmlElement xmlInputObjVersion = xmlSettings.CreateElement(OBJ_VERSION_ELEMENT_NAME);
-                    xmlInputObjVersion.AppendChild(xmlSettings.CreateTextNode("1"));
+                    xmlInputObjVersion.AppendChild(xmlSettings.CreateTextNode(INPUT_DESCRIPTION_OBJ_VERSION_VALUE));
                     xmlInput.AppendChild(xmlInputObjVersion);
 
                     XmlElement xmlInputType = xmlSettings.CreateElement(INPUT_TYPE_ELEMENT_NAME);
@@ -1764,166 +1764,166 @@ namespace seldelio.sm3.parametermode
             // Lengths are 4 for uint and float values, 8 for the long values and 1 for byte
             // values.
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(1);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_VALUE_TYPE);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_valueType);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(2);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_AUTOPOWER_OFF_TIME);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(8);
             // Converted back to the device's scale: 30 becomes 1800000000.
             rcWriteParameters.writeULong(m_autoPowerOffTime * 60000000);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(3);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_DISPLAY_CONTRAST);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(1);
             rcWriteParameters.writeByte(m_displayContrast);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(4);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_BACKLIGHT_BRIGHTNESS);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(1);
             rcWriteParameters.writeByte(m_backlightBrightness);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(5);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_BACKLIGHT_TIME);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(8);
             // Converted back to the device's scale: 30 becomes 30000000.
             rcWriteParameters.writeULong(m_backlightTime * 1000000);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(10);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_SF);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_sfValueA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(11);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_AF);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_afValueA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(12);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_ST);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_stValueA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(13);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_AT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_atValueA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(14);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_UNIT);
             rcWriteParameters.writeByte(0);
             // Length field of the unit record: high byte 0, low byte the UTF-8 byte count of the
             // unit rather than its character count.
             rcWriteParameters.writeByte(Encoding.UTF8.GetByteCount(m_unitA));
             rcWriteParameters.writeUTF8String(m_unitA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(15);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_FACTOR);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_factorA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(16);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_OFFSET);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_offsetA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(17);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL1_SCALE);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt((uint)m_scaleA);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(20);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_SF);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_sfValueB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(21);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_AF);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_afValueB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(22);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_ST);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_stValueB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(23);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_AT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_atValueB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(24);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(Encoding.UTF8.GetByteCount(m_unitB));
             rcWriteParameters.writeUTF8String(m_unitB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(25);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_FACTOR);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_factorB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(26);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_OFFSET);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeFloat(m_offsetB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(27);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_EXTERNAL2_SCALE);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt((uint)m_scaleB);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(30);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_0);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_channelType[0]);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(31);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_1);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_channelType[1]);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(32);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_2);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_channelType[2]);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(33);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CHANNEL_LINE_3);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_channelType[3]);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(40);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CALCULATION_TYPE);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_calculationType);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(50);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_PRESSURE_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_pressureUnit);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(51);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_TEMPERATURE_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_temperatureUnit);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(52);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_FLOW_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_flowUnit);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(53);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_SPEED_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_speedUnit);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(54);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_POWER_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_powerUnit);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(55);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_CODE_UNIT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_codeUnit);
@@ -1932,50 +1932,50 @@ namespace seldelio.sm3.parametermode
             if (m_driverConfigurationData != null)
             {
                 rcWriteParameters.writeByte(0);
-                rcWriteParameters.writeByte(60);
+                rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_DRIVER_CONFIGURATION_DATA);
                 int length = m_driverConfigurationData.Length;
                 rcWriteParameters.writeByte((byte)((length >> 8) & 0xff));
                 rcWriteParameters.writeByte((byte)(length & 0xff));
                 rcWriteParameters.writeData(m_driverConfigurationData);
             }
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(70);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_LANGUAGE);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_language);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(80);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_BLINK_INTERVAL);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(8);
             // Converted back to the device's scale: 500 becomes 500000.
             rcWriteParameters.writeLong(m_blinkInterval * 1000);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(90);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_MAX_SENSORS);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_maxSensors);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(91);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_MAX_CHANNELS);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_maxChannels);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(92);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_DEVICE_VERSION);
             rcWriteParameters.writeByte(0); /* size of element */
             rcWriteParameters.writeByte(1);
             rcWriteParameters.writeByte(m_deviceVersion);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(100);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_DATE_FORMAT);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_dateFormat);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(110);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_MASS_STORAGE_INDEX);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_massStorageIndex);
             rcWriteParameters.writeByte(0);
-            rcWriteParameters.writeByte(111);
+            rcWriteParameters.writeByte(SettingTags.SETTINGS_STORAGE_TAG_MEASUREMENT_FILE_COUNTER);
             rcWriteParameters.writeByte(0);
             rcWriteParameters.writeByte(4);
             rcWriteParameters.writeUInt(m_measurementFileCounter);
@@ -2014,7 +2014,7 @@ namespace seldelio.sm3.parametermode
             m_device.writePartition(PartitionType.USER_SETTINGS, msd);
 
             // Sent after the partition is written; if the write throws, this command is not sent.
-            RemoteCommand apply = new RemoteCommand(0xC08D);
+            RemoteCommand apply = new RemoteCommand(RemoteCommandIDs.COMMAND_RELOAD_SETTINGS);
             m_device.writeCommandWaitForReponse(apply);
         }
 

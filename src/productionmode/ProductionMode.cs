@@ -109,70 +109,70 @@ namespace seldelio.sm3.productionmode
                     address += valueLength;
                     switch (tag)
                     {
-                        case 1:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_HARDWARE_VERSION:
                             m_hardwareVersion = value;
                             break;
-                        case 2:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_SERIAL_NUMBER:
                             m_serialNumber = value;
                             break;
-                        case 3:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_PRODUCTION_DATE:
                             m_productionDate = value;
                             break;
-                        case 4:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_LAST_CALIBRATION_DATE:
                             m_lastCalibrationDate = value;
                             break;
-                        case 5:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_CHARGE_NUMBER:
                             m_chargeNumber = value;
                             break;
-                        case 6:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_NAME:
                             m_name = value;
                             break;
-                        case 7:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_HOST_NAME:
                             m_hostName = value;
                             break;
-                        case 8:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_RESERVE:
                             m_reserve = value;
                             break;
-                        case 20:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_0:
                             m_introText[0] = value;
                             break;
-                        case 21:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_1:
                             m_introText[1] = value;
                             break;
-                        case 22:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_2:
                             m_introText[2] = value;
                             break;
-                        case 23:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_3:
                             m_introText[3] = value;
                             break;
-                        case 24:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_4:
                             m_introText[4] = value;
                             break;
-                        case 25:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_5:
                             m_introText[5] = value;
                             break;
-                        case 26:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_6:
                             m_introText[6] = value;
                             break;
-                        case 27:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_7:
                             m_introText[7] = value;
                             break;
-                        case 28:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_8:
                             m_introText[8] = value;
                             break;
-                        case 29:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_9:
                             m_introText[9] = value;
                             break;
-                        case 30:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_10:
                             m_introText[10] = value;
                             break;
-                        case 31:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_11:
                             m_introText[11] = value;
                             break;
-                        case 32:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_12:
                             m_introText[12] = value;
                             break;
-                        case 50:
+                        case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_IMAGE:
                             m_introImage = temp2;
                             break;
                     }
@@ -198,7 +198,7 @@ namespace seldelio.sm3.productionmode
                 MemoryStream buffer = new MemoryStream();
                 buffer.Position = 8;
                 buffer.WriteByte(0);
-                buffer.WriteByte(1);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_HARDWARE_VERSION);
                 byte[] tlvValue = System.Text.Encoding.UTF8.GetBytes(m_hardwareVersion);
                 buffer.WriteByte(0);
                 // Each value's length is written as a zero high byte plus one low byte. Values set
@@ -207,43 +207,43 @@ namespace seldelio.sm3.productionmode
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(2);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_SERIAL_NUMBER);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_serialNumber);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(3);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_PRODUCTION_DATE);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_productionDate);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(4);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_LAST_CALIBRATION_DATE);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_lastCalibrationDate);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(5);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_CHARGE_NUMBER);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_chargeNumber);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(6);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_NAME);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_name);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(7);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_HOST_NAME);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_hostName);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
                 buffer.Write(tlvValue, 0, tlvValue.Length);
                 buffer.WriteByte(0);
-                buffer.WriteByte(8);
+                buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_RESERVE);
                 tlvValue = System.Text.Encoding.UTF8.GetBytes(m_reserve);
                 buffer.WriteByte(0);
                 buffer.WriteByte((byte)tlvValue.Length);
@@ -252,7 +252,7 @@ namespace seldelio.sm3.productionmode
                 for (int i = 0; i < 13; i++)
                 {
                     buffer.WriteByte(0);
-                    buffer.WriteByte((byte)(20 + i));
+                    buffer.WriteByte((byte)(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_TEXT_0 + i));
                     tlvValue = System.Text.Encoding.UTF8.GetBytes(m_introText[i]);
                     buffer.WriteByte(0);
                     buffer.WriteByte((byte)tlvValue.Length);
@@ -263,7 +263,7 @@ namespace seldelio.sm3.productionmode
                 if (m_introImage != null)
                 {
                     buffer.WriteByte(0);
-                    buffer.WriteByte(50);
+                    buffer.WriteByte(FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_IMAGE);
                     buffer.WriteByte((byte)(m_introImage.Length >> 8));
                     buffer.WriteByte((byte)(m_introImage.Length));
                     buffer.Write(m_introImage, 0, m_introImage.Length);
@@ -510,7 +510,7 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt(8);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_KEYPAD_CODE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
             int index = result.readInt();
             return index;
@@ -770,7 +770,7 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
-            rc.writeInt(7);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_KEYPAD_ONOFF);
             rc.writeInt(enabled ? 1 : 0);
             m_device.writeCommandWaitForReponse(rc);
         }

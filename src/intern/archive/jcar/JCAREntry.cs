@@ -83,7 +83,7 @@ namespace seldelio.sm3.intern.archive.jcar
         {
             m_headerSize = FIXED_HEADER_SIZE;
             m_byteContent = new byte[0];
-            m_memoryAlignment = 4;
+            m_memoryAlignment = JCAR5Constants.DEFAULT_MEMORY_ALIGNMENT;
             if (file.Exists && !canRead(file))
             {
                 throw new System.IO.IOException(ILOG.J2CsMapping.Text.MessageFormat.Format(MSG_EXCEPTION_FILE_NOT_READABLE, new System.Object[]{
@@ -122,7 +122,7 @@ namespace seldelio.sm3.intern.archive.jcar
         {
             m_headerSize = FIXED_HEADER_SIZE;
             m_byteContent = new byte[0];
-            m_memoryAlignment = 4;
+            m_memoryAlignment = JCAR5Constants.DEFAULT_MEMORY_ALIGNMENT;
 
             m_name = name;
             m_compress = compress;
@@ -181,7 +181,7 @@ namespace seldelio.sm3.intern.archive.jcar
 
                 if (m_compress)
                 {
-                    m_byteContent = compressBytes(m_byteContent, 512);
+                    m_byteContent = compressBytes(m_byteContent, JCAR5Constants.COMPRESSION_BLOCK_SIZE);
                 }
 
                 // The source stream is replaced by an in-memory copy of the stored (possibly
