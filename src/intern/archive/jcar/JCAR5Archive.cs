@@ -497,11 +497,11 @@ namespace seldelio.sm3.intern.archive.jcar
         /// </summary>
         /// <param name="typeId">numeric typeId of the field</param>
         /// <param name="value">the value string</param>
-        public void setJCARProperty(int typeId, String value_ren)
+        public void setJCARProperty(int typeId, String value)
         {
             // The decimal form of the type id is the property key; an existing value for the same
             // id is replaced.
-            this.m_jcarProperties.put(IlNumber.ToString(typeId), value_ren);
+            this.m_jcarProperties.put(IlNumber.ToString(typeId), value);
         }
 
         /// <summary>

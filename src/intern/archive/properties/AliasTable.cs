@@ -20,11 +20,11 @@ namespace seldelio.sm3.intern.archive.properties
         /// <summary>
         /// Setting an existing alias overwrites its previous value.
         /// </summary>
-        public void setAlias(System.String alias, System.Object value_Renamed)
+        public void setAlias(System.String alias, System.Object value)
         {
             lock (m_aliases)
             {
-                ILOG.J2CsMapping.Collections.Collections.Put(m_aliases, alias, value_Renamed);
+                ILOG.J2CsMapping.Collections.Collections.Put(m_aliases, alias, value);
             }
         }
 
@@ -42,14 +42,14 @@ namespace seldelio.sm3.intern.archive.properties
         /// This is a reverse lookup that scans every alias. The value must be non-null, and the
         /// result is a new list that can be empty.
         /// </summary>
-        public IList getAliases(System.Object value_Renamed)
+        public IList getAliases(System.Object value)
         {
             IList retVal = new ArrayList();
             lock (m_aliases)
             {
                 foreach (System.String currentAlias in new ILOG.J2CsMapping.Collections.ListSet(m_aliases.Keys))
                 {
-                    if (value_Renamed.Equals(ILOG.J2CsMapping.Collections.Collections.Get(m_aliases, currentAlias)))
+                    if (value.Equals(ILOG.J2CsMapping.Collections.Collections.Get(m_aliases, currentAlias)))
                     {
                         ILOG.J2CsMapping.Collections.Collections.Add(retVal, currentAlias);
                     }

@@ -47,14 +47,13 @@ namespace seldelio.sm3.intern.archive.properties {
             IProperties result = new Properties();
             if (properties != null) {
 
-                var stepperObject2 = properties;
-                System.Threading.Monitor.Enter(stepperObject2);
+                System.Threading.Monitor.Enter(properties);
 
                 try {
                     result.putAll(properties);
                 }
                 finally {
-                    System.Threading.Monitor.Exit(stepperObject2);
+                    System.Threading.Monitor.Exit(properties);
                 }
             }
             return result;
@@ -75,13 +74,12 @@ namespace seldelio.sm3.intern.archive.properties {
             IProperties result = new Properties();
             if (properties != null) {
 
-                var stepperObject3 = properties;
-                System.Threading.Monitor.Enter(stepperObject3);
+                System.Threading.Monitor.Enter(properties);
                 try {
                     result.putAll(properties, keyFilter);
                 }
                 finally {
-                    System.Threading.Monitor.Exit(stepperObject3);
+                    System.Threading.Monitor.Exit(properties);
                 }
             }
             return result;
@@ -144,9 +142,9 @@ namespace seldelio.sm3.intern.archive.properties {
                         }
                         byte[] vBytes = new byte[length];
                         Array.Copy(data, idx, vBytes, 0, length);
-                        String value_Renamed = ILOG.J2CsMapping.Util.StringUtil.NewString(vBytes);
+                        String value = ILOG.J2CsMapping.Util.StringUtil.NewString(vBytes);
                         idx += length;
-                        list.Add(value_Renamed);
+                        list.Add(value);
                     }
                     result.putList(key, list);
                 }
@@ -157,9 +155,9 @@ namespace seldelio.sm3.intern.archive.properties {
                     }
                     byte[] vBytes = new byte[length];
                     Array.Copy(data, idx, vBytes, 0, length);
-                    String value_Renamed = ILOG.J2CsMapping.Util.StringUtil.NewString(vBytes);
+                    String value = ILOG.J2CsMapping.Util.StringUtil.NewString(vBytes);
                     idx += length;
-                    result.put(key, value_Renamed);
+                    result.put(key, value);
                 }
             }
             return result;
@@ -173,28 +171,28 @@ namespace seldelio.sm3.intern.archive.properties {
         /// <returns> an instance of the appropriate data type of the specified value </returns>
         /// <seealso cref="IPropertyDefinition" />
         /// <since>7.0</since>
-        public static Object convertValue(String value_Renamed, IPropertyDefinition propertyDefinition) {
+        public static Object convertValue(String value, IPropertyDefinition propertyDefinition) {
             IDataType dt = propertyDefinition.getDataType();
             if (dt is IPrimitiveDataType) {
                 var pdt = (IPrimitiveDataType)dt;
                 AliasTable alias = pdt.getAliasTable();
                 if (alias == null) {
                     try {
-                        return pdt.parse(value_Renamed);
+                        return pdt.parse(value);
                     } catch (ArgumentException /*e*/) {
-                        return value_Renamed;
+                        return value;
                     }
                 }
                 else {
                     Object retValue = null;
                     try {
                         // An alias match takes precedence over parsing the text.
-                        retValue = alias.getValue(value_Renamed);
+                        retValue = alias.getValue(value);
                         if (retValue != null) {
                             return retValue;
                         }
 
-                        return pdt.parse(value_Renamed);
+                        return pdt.parse(value);
                     } catch (ArgumentException /*e*/)
                     {
                         // ignore
@@ -202,7 +200,7 @@ namespace seldelio.sm3.intern.archive.properties {
 
                 }
             }
-            return value_Renamed;
+            return value;
         }
    }
 }

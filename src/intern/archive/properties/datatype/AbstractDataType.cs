@@ -50,7 +50,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
         /// <summary>
         /// Returns null for any text, including null or empty input.
         /// </summary>
-        public virtual System.Object parse(System.String value_ren)
+        public virtual System.Object parse(System.String value)
         {
             return null;
         }
@@ -58,7 +58,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
         /// <summary>
         /// Throws nothing, so every value passes here, null included.
         /// </summary>
-        public virtual void verifyValue(System.Object value_ren)
+        public virtual void verifyValue(System.Object value)
         {
         }
 

@@ -27,7 +27,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return m_aliasTable;
         }
 
-        public override void verifyValue(System.Object value_Renamed)
+        public override void verifyValue(System.Object value)
         {
         }
 
@@ -84,6 +84,6 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         /// </returns>
         protected internal abstract System.Object computeDefaultValue();
 
-        public abstract override System.Object parse(System.String value_Renamed);
+        public abstract override System.Object parse(System.String value);
     }
 }

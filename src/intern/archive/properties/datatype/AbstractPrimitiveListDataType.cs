@@ -32,12 +32,12 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         /// <summary>
         /// The list as a whole and then each element are checked against the single-value rules.
         /// </summary>
-        public override void verifyValue(System.Object value_Renamed)
+        public override void verifyValue(System.Object value)
         {
-            base.verifyValue(value_Renamed);
-            if (value_Renamed is IList)
+            base.verifyValue(value);
+            if (value is IList)
             {
-                IList l = (IList)value_Renamed;
+                IList l = (IList)value;
                 lock (l)
                 {
                     foreach (System.Object o in l)

@@ -23,9 +23,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return null;
-            bool val_Renamed = properties.getBoolean(key, false);
-            verifyValue(val_Renamed);
-            return val_Renamed;
+            bool value = properties.getBoolean(key, false);
+            verifyValue(value);
+            return value;
         }
 
         public void setBoolean(bool b, IProperties properties, System.String key)
@@ -59,13 +59,13 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
                 // Only "true" and "false" are accepted, ignoring case. Any other text becomes an
                 // ArgumentException.
-                bool b = System.Boolean.Parse(value_Renamed);
+                bool b = System.Boolean.Parse(value);
                 verifyValue(b);
                 return b;
             }

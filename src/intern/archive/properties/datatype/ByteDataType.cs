@@ -22,9 +22,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return (System.Byte)0;
-            System.Byte byte_ren = properties.getByte(key, (System.Byte)0);
-            verifyValue(byte_ren);
-            return byte_ren;
+            System.Byte value = properties.getByte(key, (System.Byte)0);
+            verifyValue(value);
+            return value;
         }
 
         public void setByte(System.Byte b, IProperties properties, System.String key)
@@ -47,7 +47,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
@@ -57,14 +57,14 @@ namespace seldelio.sm3.intern.archive.properties.datatype
                     // Decimal is tried first. On failure the text is read as hex with an optional
                     // "0x" prefix, so "ff" gives 255. An out-of-range value raises
                     // OverflowException, which is not wrapped.
-                    b = System.Byte.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                    b = System.Byte.Parse(value, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
                 }
                 catch (System.FormatException)
                 {
                     // try parsing hexa decimal
-                    if (value_Renamed.StartsWith("0x"))
-                        value_Renamed = value_Renamed.Substring(2);
-                    b = System.Byte.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+                    if (value.StartsWith("0x"))
+                        value = value.Substring(2);
+                    b = System.Byte.Parse(value, System.Globalization.NumberStyles.HexNumber);
                 }
                 verifyValue(b);
                 return b;

@@ -110,13 +110,13 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         /// <summary>
         /// Every child ID must map to a non-null value that passes that child's own verification.
         /// </summary>
-        public override void verifyValue(System.Object value_Renamed)
+        public override void verifyValue(System.Object value)
         {
-            if (!(value_Renamed is IProperties))
+            if (!(value is IProperties))
             {
-                throw new System.ArgumentException(STR_VALUE_MUST_BE_INSTANCE_OF_IPROPERTIES + value_Renamed);
+                throw new System.ArgumentException(STR_VALUE_MUST_BE_INSTANCE_OF_IPROPERTIES + value);
             }
-            IProperties p = (IProperties)value_Renamed;
+            IProperties p = (IProperties)value;
 
             lock (m_children)
             {

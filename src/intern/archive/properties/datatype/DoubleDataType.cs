@@ -22,9 +22,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return (System.Double)0;
-            System.Double val_Renamed = properties.getDouble(key, (System.Double)0);
-            verifyValue(val_Renamed);
-            return val_Renamed;
+            System.Double value = properties.getDouble(key, (System.Double)0);
+            verifyValue(value);
+            return value;
         }
 
         public void setDouble(System.Double i, IProperties properties, System.String key)
@@ -47,14 +47,14 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
                 System.Double d;
                 // Only decimal text is accepted here, with no hex fallback. Format errors become
                 // an ArgumentException.
-                d = System.Double.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                d = System.Double.Parse(value, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
                 verifyValue(d);
                 return d;
             }

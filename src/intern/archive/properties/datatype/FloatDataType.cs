@@ -22,9 +22,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return (System.Single)0.0f;
-            System.Single val_Renamed = properties.getFloat(key, (System.Single)0);
-            verifyValue(val_Renamed);
-            return val_Renamed;
+            System.Single value = properties.getFloat(key, (System.Single)0);
+            verifyValue(value);
+            return value;
         }
 
         public void setFloat(System.Single i, IProperties properties, System.String key)
@@ -47,14 +47,14 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
                 System.Single f;
                 // Only decimal text is accepted here, with no hex fallback. Format errors become
                 // an ArgumentException.
-                f = System.Single.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                f = System.Single.Parse(value, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
                 verifyValue(f);
                 return f;
             }

@@ -22,9 +22,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return (System.Int32)0;
-            System.Int32 val_Renamed = properties.getInt(key, (System.Int32)0);
-            verifyValue(val_Renamed);
-            return val_Renamed;
+            System.Int32 value = properties.getInt(key, (System.Int32)0);
+            verifyValue(value);
+            return value;
         }
 
         public void setInteger(System.Int32 i, IProperties properties, System.String key)
@@ -47,7 +47,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
@@ -56,16 +56,16 @@ namespace seldelio.sm3.intern.archive.properties.datatype
                 {
                     // Decimal parsing here uses the current culture, unlike the byte, short and
                     // floating-point types.
-                    i = System.Int32.Parse(value_Renamed);
+                    i = System.Int32.Parse(value);
                 }
                 catch (System.FormatException)
                 {
                     // try parsing hexa decimal
-                    if (value_Renamed.StartsWith("0x"))
-                        value_Renamed = value_Renamed.Substring(2);
+                    if (value.StartsWith("0x"))
+                        value = value.Substring(2);
                     // The hex fallback takes an optional "0x" prefix. Because the bits are read as
                     // two's complement, "ffffffff" gives -1.
-                    i = System.Convert.ToInt32(value_Renamed, 16);
+                    i = System.Convert.ToInt32(value, 16);
                 }
                 verifyValue(i);
                 return i;

@@ -22,9 +22,9 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         {
             if (!properties.ContainsKey(key))
                 return (System.Int64)0;
-            System.Int64 val_Renamed = properties.getLong(key, (System.Int64)0);
-            verifyValue(val_Renamed);
-            return val_Renamed;
+            System.Int64 value = properties.getLong(key, (System.Int64)0);
+            verifyValue(value);
+            return value;
         }
 
         public void setLong(System.Int64 i, IProperties properties, System.String key)
@@ -47,23 +47,23 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
                 System.Int64 l;
                 try
                 {
-                    l = System.Int64.Parse(value_Renamed);
+                    l = System.Int64.Parse(value);
                 }
                 catch (System.FormatException)
                 {
                     // try parsing hexa decimal
-                    if (value_Renamed.StartsWith("0x"))
-                        value_Renamed = value_Renamed.Substring(2);
+                    if (value.StartsWith("0x"))
+                        value = value.Substring(2);
                     // Hex is read as two's complement, so "ffffffffffffffff" gives -1. Overflow is
                     // not wrapped.
-                    l = System.Int64.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+                    l = System.Int64.Parse(value, System.Globalization.NumberStyles.HexNumber);
                 }
                 verifyValue(l);
                 return l;

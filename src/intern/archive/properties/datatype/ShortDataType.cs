@@ -47,23 +47,23 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
                 System.Int16 s;
                 try
                 {
-                    s = System.Int16.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                    s = System.Int16.Parse(value, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
                 }
                 catch (System.FormatException)
                 {
                     // try parsing hexa decimal
-                    if (value_Renamed.StartsWith("0x"))
-                        value_Renamed = value_Renamed.Substring(2);
+                    if (value.StartsWith("0x"))
+                        value = value.Substring(2);
                     // Hex is read as two's complement, so "ffff" gives -1. Overflow is not
                     // wrapped.
-                    s = System.Int16.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+                    s = System.Int16.Parse(value, System.Globalization.NumberStyles.HexNumber);
                 }
                 verifyValue(s);
                 return s;

@@ -53,10 +53,10 @@ namespace seldelio.sm3.intern.archive.properties.datatype
         /// <summary>
         /// The text is used as it is. Only verification can reject it.
         /// </summary>
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
-            verifyValue(value_Renamed);
-            return value_Renamed;
+            verifyValue(value);
+            return value;
         }
     }
 }

@@ -50,15 +50,15 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
-            if (value_Renamed == null)
+            if (value == null)
             {
-                throw new System.ArgumentException(STR_NOT_A_LIST + value_Renamed);
+                throw new System.ArgumentException(STR_NOT_A_LIST + value);
             }
             // The delimiter is a regular expression. With "[,]", the text "a,b" gives the list [a,
             // b].
-            System.String[] split = ILOG.J2CsMapping.Text.RegExUtil.Split(value_Renamed, getDelimiter());
+            System.String[] split = ILOG.J2CsMapping.Text.RegExUtil.Split(value, getDelimiter());
             IList<string> l = new System.Collections.Generic.List<string>();
             for (int i = 0; i < split.Length; i++)
             {

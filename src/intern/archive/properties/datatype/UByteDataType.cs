@@ -36,15 +36,15 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             properties.putInt(key, bAsInt);
         }
 
-        public override void verifyValue(System.Object value_Renamed)
+        public override void verifyValue(System.Object value)
         {
             // A byte is widened to an int before verification, so validation rules only ever see
             // int values.
-            if (value_Renamed is System.Byte)
+            if (value is System.Byte)
             {
-                value_Renamed = (System.Int32)((System.Byte)value_Renamed & 0xFF);
+                value = (System.Int32)((System.Byte)value & 0xFF);
             }
-            base.verifyValue(value_Renamed);
+            base.verifyValue(value);
         }
 
         public override void setDefaultValue(System.Object defaultValue)
@@ -74,7 +74,7 @@ namespace seldelio.sm3.intern.archive.properties.datatype
             return null;
         }
 
-        public override System.Object parse(System.String value_Renamed)
+        public override System.Object parse(System.String value)
         {
             try
             {
@@ -83,14 +83,14 @@ namespace seldelio.sm3.intern.archive.properties.datatype
                 {
                     // The result is an Int16, so hex such as "ff" gives 255 rather than -1. Any
                     // range limit is up to verifyValue.
-                    s = System.Int16.Parse(value_Renamed, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+                    s = System.Int16.Parse(value, ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
                 }
                 catch (System.FormatException)
                 {
                     // try parsing hexa decimal
-                    if (value_Renamed.StartsWith("0x"))
-                        value_Renamed = value_Renamed.Substring(2);
-                    s = System.Int16.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+                    if (value.StartsWith("0x"))
+                        value = value.Substring(2);
+                    s = System.Int16.Parse(value, System.Globalization.NumberStyles.HexNumber);
                 }
                 verifyValue(s);
                 return s;

@@ -73,20 +73,20 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		///                 not <code>null</code>, not compatible with the actual
 		///                 data type, or not a valid value </exception>
 		/// 
-		public override void verifyValue(Object value_Renamed) {
+		public override void verifyValue(Object value) {
 			// Boxed Byte, Int16 and Int32 values are widened to their unsigned long value before
 			// the base range check, so a negative Int32 such as -1 is checked as 4294967295.
-			if (value_Renamed is Byte) {
-				value_Renamed = ((Byte) value_Renamed) & 0xFFL;
+			if (value is Byte) {
+				value = ((Byte) value) & 0xFFL;
 			}
-			else if(value_Renamed is Int16) {
-				value_Renamed = ((Int16) value_Renamed) & 0xFFFFL;
+			else if(value is Int16) {
+				value = ((Int16) value) & 0xFFFFL;
 			}
-			else if(value_Renamed is Int32) {
-				value_Renamed = ((Int32) value_Renamed) & 0xFFFFFFFFL;
+			else if(value is Int32) {
+				value = ((Int32) value) & 0xFFFFFFFFL;
 			}
 			
-			base.verifyValue(value_Renamed);
+			base.verifyValue(value);
 		}
 
 		/// <summary>
@@ -123,20 +123,20 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		}
 
 		// from IDataType
-		public override Object parse(String value_Renamed) {
+		public override Object parse(String value) {
 			try {
 				Int64 val;
 				try {
 					// Decimal text is tried first, then hexadecimal text with or without a "0x"
 					// prefix, so "10" parses as ten and "0x10" as sixteen.
-					val = Int64.Parse(value_Renamed);
+					val = Int64.Parse(value);
 				} catch (FormatException) {
-					if(value_Renamed.StartsWith("0x")) {
-						value_Renamed = value_Renamed.Substring(2);
+					if(value.StartsWith("0x")) {
+						value = value.Substring(2);
 					}
 					// NumberStyles.HexNumber rejects a leading "0x", which is why the prefix is
 					// stripped first.
-					val = Int64.Parse(value_Renamed, System.Globalization.NumberStyles.HexNumber);
+					val = Int64.Parse(value, System.Globalization.NumberStyles.HexNumber);
 				}
 				verifyValue(val);
 				return val;

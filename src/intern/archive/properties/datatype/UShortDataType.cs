@@ -70,16 +70,16 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		///                 not <code>null</code>, not compatible with the actual
 		///                 data type, or not a valid value </exception>
 		/// 
-		public override void verifyValue(Object value_Renamed) {
+		public override void verifyValue(Object value) {
 			// Byte and Int16 values are widened to their unsigned int value before the base range
 			// check; Int32 values pass through unchanged.
-			if (value_Renamed is Byte) {
-				value_Renamed = ((Byte) value_Renamed) & 0xFF;
+			if (value is Byte) {
+				value = ((Byte) value) & 0xFF;
 			}
-			else if(value_Renamed is Int16) {
-				value_Renamed = ((Int16) value_Renamed) & 0xFFFF;
+			else if(value is Int16) {
+				value = ((Int16) value) & 0xFFFF;
 			}
-			base.verifyValue(value_Renamed);
+			base.verifyValue(value);
 		}
 
 		/// <summary>
@@ -112,20 +112,20 @@ namespace seldelio.sm3.intern.archive.properties.datatype {
 		}
 
 		// from IDataType
-		public override Object parse(String value_Renamed) {
+		public override Object parse(String value) {
 			try {
 				int val;
 				try {
 					// Decimal text is tried first, then hexadecimal text with an optional "0x"
 					// prefix.
-					val = Int32.Parse(value_Renamed);
+					val = Int32.Parse(value);
 				} catch (FormatException) {
-					if(value_Renamed.StartsWith("0x")) {
-						value_Renamed = value_Renamed.Substring(2);
+					if(value.StartsWith("0x")) {
+						value = value.Substring(2);
 					}
 					// Convert.ToInt32 with base 16 throws FormatException for invalid digits,
 					// which becomes an ArgumentException below.
-					val = Convert.ToInt32(value_Renamed, 16);
+					val = Convert.ToInt32(value, 16);
 				}
 				verifyValue(val);
 				return val;

@@ -60,10 +60,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		public void clear() {
 			Clear();
 			setParent(null, null);
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject4 = subs;
-			System.Threading.Monitor.Enter(stepperObject4);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				// The loop runs backwards because each child's clear removes that child from this
 				// list through setParent.
@@ -72,7 +69,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject4);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 		}
 
@@ -82,10 +79,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		public Object Remove(Object key) {
 			if (key is Properties) {
-				IList<Properties> subs = m_subPropertyList;
-
-				var stepperObject5 = subs;
-				System.Threading.Monitor.Enter(stepperObject5);
+				System.Threading.Monitor.Enter(m_subPropertyList);
 				try {
 					if (m_subPropertyList.Remove((Properties) key)) {
 						return (Properties) key;
@@ -93,7 +87,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 					return null;
 				}
 				finally {
-					System.Threading.Monitor.Exit(stepperObject5);
+					System.Threading.Monitor.Exit(m_subPropertyList);
 				}
 			}
 			else {
@@ -134,10 +128,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				pathToken = st.NextToken();
 			}
 			
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject6 = subs;
-			System.Threading.Monitor.Enter(stepperObject6);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				foreach (var sub in m_subPropertyList) {
 					if (sub.getName().Equals(pathToken)) {
@@ -152,7 +143,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject6);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 			return false;
 		}
@@ -166,10 +157,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			if (Count != 0)
 				return false;
 
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject7 = subs;
-			System.Threading.Monitor.Enter(stepperObject7);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				foreach (var sub in m_subPropertyList) {
 					if (!sub.IsEmpty())
@@ -177,7 +165,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject7);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 			return true;
 		}
@@ -192,28 +180,26 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			if (m_parent != null)
 			{
 
-				var stepperObject8 = m_parent.m_subPropertyList;
-				System.Threading.Monitor.Enter(stepperObject8);
+				System.Threading.Monitor.Enter(m_parent.m_subPropertyList);
 				try {
 					// The node must be taken out of the old parent's list before it is added to
 					// the new one, or it would appear under both parents.
 					m_parent.m_subPropertyList.Remove(this);
 				}
 				finally {
-					System.Threading.Monitor.Exit(stepperObject8);
+					System.Threading.Monitor.Exit(m_parent.m_subPropertyList);
 				}
 				m_parent = null;
 				m_name = ROOT_NAME;
 			}
 			if (parent != null) {
 
-				var stepperObject9 = parent.m_subPropertyList;
-				System.Threading.Monitor.Enter(stepperObject9);
+				System.Threading.Monitor.Enter(parent.m_subPropertyList);
 				try {
 					parent.m_subPropertyList.Add(this);
 				}
 				finally {
-					System.Threading.Monitor.Exit(stepperObject9);
+					System.Threading.Monitor.Exit(parent.m_subPropertyList);
 				}
 				m_parent = parent;
 				m_name = name;
@@ -282,10 +268,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			
 			IProperties result;
 
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject10 = subs;
-			System.Threading.Monitor.Enter(stepperObject10);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				foreach (var sub in m_subPropertyList) {
 					// Only the first child with a matching name is used; names among siblings are
@@ -302,7 +285,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject10);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 			
 			// The new node is created after the lock is released, and setParent then takes the
@@ -324,10 +307,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		public virtual String[] getChildrenNames() {
 			String[] names;
 
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject11 = subs;
-			System.Threading.Monitor.Enter(stepperObject11);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				int size = m_subPropertyList.Count;
 				names = new String[size];
@@ -337,7 +317,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject11);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 			return names;
 		}
@@ -353,9 +333,9 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		public virtual String get(String key, String def) {
 			// List values are joined as "a, b, c". A key mapped to null returns def.
 			if (ContainsKey(key)) {
-				Object value_Renamed = base[key];
-				if (value_Renamed is IList) {
-					IEnumerator i = ((IList) value_Renamed).GetEnumerator();
+				Object value = base[key];
+				if (value is IList) {
+					IEnumerator i = ((IList) value).GetEnumerator();
 					StringBuilder list = new StringBuilder();
 					// Despite its name, first is true once one element has been written, and from
 					// then on a ", " separator is added before each element.
@@ -372,8 +352,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 					}
 					return list.ToString();
 				}
-				if (value_Renamed != null) {
-					return value_Renamed.ToString();
+				if (value != null) {
+					return value.ToString();
 				}
 			}
 			return def;
@@ -390,18 +370,18 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			// For a list value only its first element is considered. Strings other than true/1/yes
 			// or false/0/no fall back to def.
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is bool) {
-					return (bool) value_Renamed;
+				if (value is bool) {
+					return (bool) value;
 				}
-				if (value_Renamed != null) {
-					if ("true".Equals(value_Renamed) || "1".Equals(value_Renamed) || "yes".Equals(value_Renamed)) {
+				if (value != null) {
+					if ("true".Equals(value) || "1".Equals(value) || "yes".Equals(value)) {
 						return true;
 					}
-					if ("false".Equals(value_Renamed) || "0".Equals(value_Renamed) || "no".Equals(value_Renamed)) {
+					if ("false".Equals(value) || "0".Equals(value) || "no".Equals(value)) {
 						return false;
 					}
 				}
@@ -418,18 +398,18 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual byte getByte(String key, byte def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Byte) {
-					return (byte) value_Renamed;
+				if (value is Byte) {
+					return (byte) value;
 				}
 				// Only a value of exactly the target type is returned directly. Any other value is
 				// parsed from its text, and unparsable text throws FormatException instead of
 				// returning def.
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
-					return Byte.Parse(value_Renamed.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+				if (value != null && !value.ToString().Equals("")) {
+					return Byte.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
@@ -445,15 +425,15 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual Int16 getShort(String key, short def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Int16) {
-					return (short) value_Renamed;
+				if (value is Int16) {
+					return (short) value;
 				}
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
-					return Int16.Parse(value_Renamed.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+				if (value != null && !value.ToString().Equals("")) {
+					return Int16.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
@@ -469,17 +449,17 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual int getInt(String key, int def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Int32) {
-					return (int) value_Renamed;
+				if (value is Int32) {
+					return (int) value;
 				}
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
+				if (value != null && !value.ToString().Equals("")) {
 					// Unlike the byte, short and floating-point getters, this parse uses the
 					// current culture's number format.
-					return Int32.Parse(value_Renamed.ToString());
+					return Int32.Parse(value.ToString());
 				}
 				
 			}
@@ -495,15 +475,15 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual long getLong(String key, long def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Int64) {
-					return (long) value_Renamed;
+				if (value is Int64) {
+					return (long) value;
 				}
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
-					return Int64.Parse(value_Renamed.ToString());
+				if (value != null && !value.ToString().Equals("")) {
+					return Int64.Parse(value.ToString());
 				}
 				
 			}
@@ -520,15 +500,15 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         
 		public virtual float getFloat(String key, float def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Single) {
-					return (float) value_Renamed;
+				if (value is Single) {
+					return (float) value;
 				}
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
-					return (float) Single.Parse(value_Renamed.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+				if (value != null && !value.ToString().Equals("")) {
+					return (float) Single.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
@@ -544,15 +524,15 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual double getDouble(String key, double def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
-					value_Renamed = new IteratorAdapter(((IList) value_Renamed).GetEnumerator()).Next();
+				Object value = this[key];
+				if (value is IList) {
+					value = new IteratorAdapter(((IList) value).GetEnumerator()).Next();
 				}
-				if (value_Renamed is Double) {
-					return (double) value_Renamed;
+				if (value is Double) {
+					return (double) value;
 				}
-				if (value_Renamed != null && !value_Renamed.ToString().Equals("")) {
-					return (Double) Double.Parse(value_Renamed.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+				if (value != null && !value.ToString().Equals("")) {
+					return (Double) Double.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
@@ -568,8 +548,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		///         or the passed default value if the key is unknown </returns>
 		public virtual IList<string> getList(String key, IList<string> def) {
 			if (ContainsKey(key)) {
-				Object value_Renamed = this[key];
-				if (value_Renamed is IList) {
+				Object value = this[key];
+				if (value is IList) {
 					// This inspects the generic arguments of this class's base Dictionary<string,
 					// object>, whose first argument is always string. So stored lists are always
 					// cast to IList<string>, which fails for lists of other element types.
@@ -577,11 +557,11 @@ namespace seldelio.sm3.intern.archive.properties.intern {
                     System.Type[] genericArguments = type.GetGenericArguments();
                     var genericType = genericArguments[0];
 					if (genericType.Equals(typeof(string))) {
-						return (IList<string>) value_Renamed;
+						return (IList<string>) value;
 					}
 					else {
 						List<string> list = new List<string>();
-						IList<Object> l = (IList<Object>) value_Renamed;
+						IList<Object> l = (IList<Object>) value;
 						foreach (var e in l) {
 							list.Add(e.ToString());
 						}
@@ -591,7 +571,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				else {
 					List<string> list = new List<string>();
 					// A non-list value is wrapped as a one-element list of its text.
-					list.Add(value_Renamed?.ToString());
+					list.Add(value?.ToString());
 					return list;
 				}
 			}
@@ -604,10 +584,10 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void put(String key, String value_Renamed) {
+		public virtual void put(String key, String value) {
 			// A null value removes the key rather than storing null.
-			if (value_Renamed != null) {
-				this[key] = value_Renamed;
+			if (value != null) {
+				this[key] = value;
 			}
 			else {
 				Remove(key);
@@ -620,8 +600,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putBoolean(String key, bool value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putBoolean(String key, bool value) {
+			this[key] = value;
 		}
 
 		/// <summary>
@@ -630,8 +610,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putByte(String key, byte value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putByte(String key, byte value) {
+			this[key] = value;
 		}
 		
 		/// <summary>
@@ -640,8 +620,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putShort(String key, short value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putShort(String key, short value) {
+			this[key] = value;
 		}
 
 		/// <summary>
@@ -650,8 +630,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putInt(String key, int value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putInt(String key, int value) {
+			this[key] = value;
 		}
 
 		/// <summary>
@@ -660,8 +640,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putLong(String key, long value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putLong(String key, long value) {
+			this[key] = value;
 		}
 		
 		/// <summary>
@@ -670,8 +650,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putFloat(String key, float value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putFloat(String key, float value) {
+			this[key] = value;
 		}		
 				
 		/// <summary>
@@ -680,8 +660,8 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putDouble(String key, double value_Renamed) {
-			this[key] = value_Renamed;
+		public virtual void putDouble(String key, double value) {
+			this[key] = value;
 		}
 
 		/// <summary>
@@ -690,11 +670,11 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <param name="key"> the key </param>
 		/// <param name="value"> the value </param>
-		public virtual void putList(String key, IList<string> value_Renamed) {
-			if (value_Renamed != null) {
+		public virtual void putList(String key, IList<string> value) {
+			if (value != null) {
 				// The list is copied, so later changes to the caller's list do not affect the
 				// stored value.
-				this[key] = new List<string>(value_Renamed);
+				this[key] = new List<string>(value);
 			}
 			else {
 				Remove(key);
@@ -737,16 +717,16 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				foreach (var entry in properties) {
 					String key = entry.Key;
                     if (keyFilter == null || keyFilter.accept(key)) {
-                        Object value_Renamed = entry.Value;
-						if (value_Renamed is IList) {
+                        Object value = entry.Value;
+						if (value is IList) {
 							System.Type type = this.GetType().BaseType;
                             var btype = type.GetGenericTypeDefinition();
                             if (btype.Equals(typeof(string))) {
-								putList(key, (IList<string>) value_Renamed);
+								putList(key, (IList<string>) value);
 							}
 							else {
 								var list = new List<string>();
-								var l = ((IList) value_Renamed);
+								var l = ((IList) value);
 								foreach (var e in l) {
 									list.Add(e.ToString());
 								}
@@ -756,7 +736,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
                         else {
 							// Every non-list value is stored as its text, so typed values come
 							// back as strings; a null value throws.
-							put(key, value_Renamed.ToString());
+							put(key, value.ToString());
 						}
 					}
 				}
@@ -781,16 +761,13 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 
 			// Each value is read as text, then replaced by the result of the definition's data
 			// type parse. Values that fail to parse keep their text.
-			IList<IPropertyDefinition> pdefs = propertyDefinitions;
-
-			var stepperObject0 = pdefs;
-			System.Threading.Monitor.Enter(stepperObject0);
+			System.Threading.Monitor.Enter(propertyDefinitions);
 			try {
 				foreach (var pdef in propertyDefinitions) {
 					var key = pdef.getPropertyKey();
-					var value_Renamed = get(key, null);
+					var value = get(key, null);
 
-					if (value_Renamed != null) {
+					if (value != null) {
                     	var dt = pdef.getDataType();
 					   	if (dt is IPrimitiveDataType) {
 						   	var pdt = (IPrimitiveDataType) dt;
@@ -803,7 +780,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 						   	else {
 						   		try
 						   		{
-								   	this[key] = pdt.parse(value_Renamed);
+								   	this[key] = pdt.parse(value);
 						   		} catch(ArgumentException) {
 						   		}
 						   	}
@@ -812,7 +789,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject0);
+				System.Threading.Monitor.Exit(propertyDefinitions);
 			}
 		}
 
@@ -821,72 +798,70 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 		/// </summary>
 		/// <returns> a data array with all properties of this instance and all its children </returns>
 		public virtual byte[] toBytes() {
-			MemoryStream @bos = new MemoryStream();
+			MemoryStream bos = new MemoryStream();
 			try {
 
-				var stepperObject1 = this;
-				System.Threading.Monitor.Enter(stepperObject1);
+				System.Threading.Monitor.Enter(this);
 				try {
 					int size = Count;
-					@bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
-					@bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
-					@bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
-					@bos.WriteByte((byte) (size & 0xff));
+					bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
+					bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
+					bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
+					bos.WriteByte((byte) (size & 0xff));
 					
 					foreach (var e in this) {
 						String key = e.Key;
 						byte[] bytes = ILOG.J2CsMapping.Util.StringUtil.GetBytes(key);
 						size = bytes.Length;
-						@bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
-						@bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
-						@bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
-						@bos.WriteByte((byte) (size & 0xff));
-						@bos.Write(bytes, 0, bytes.Length);
-						var value_Renamed = e.Value;
-						if (value_Renamed is IList) {
-							var list = (IList) value_Renamed;
+						bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
+						bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
+						bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
+						bos.WriteByte((byte) (size & 0xff));
+						bos.Write(bytes, 0, bytes.Length);
+						var value = e.Value;
+						if (value is IList) {
+							var list = (IList) value;
 
-							var stepperObject0 = list;
-							System.Threading.Monitor.Enter(stepperObject0);
+							System.Threading.Monitor.Enter(list);
 							try {
 								// Encoding a list count as -(n+1) keeps it negative even when
 								// empty: 0 elements gives -1, and 3 elements gives -4.
 								size = - list.Count - 1;
-								@bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
-								@bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
-								@bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
-								@bos.WriteByte((byte) (size & 0xff));
+								bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
+								bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
+								bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
+								bos.WriteByte((byte) (size & 0xff));
 	
 								foreach (var ov in list) {
 									var valueBytes = ILOG.J2CsMapping.Util.StringUtil.GetBytes(ov.ToString());
 									size = valueBytes.Length;
-									@bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
-									@bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
-									@bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
-									@bos.WriteByte((byte) (size & 0xff));
-									@bos.Write(valueBytes, 0, valueBytes.Length);
+									bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
+									bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
+									bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
+									bos.WriteByte((byte) (size & 0xff));
+									bos.Write(valueBytes, 0, valueBytes.Length);
 								}
 							}
 							finally {
-								System.Threading.Monitor.Exit(stepperObject0);
+								System.Threading.Monitor.Exit(list);
 							}
 						}
 						else {
 							var valueBytes = ILOG.J2CsMapping.Util.StringUtil.GetBytes(get(key, null));
 							size = valueBytes.Length;
-							@bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
-							@bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
-							@bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
-							@bos.WriteByte((byte) (size & 0xff));
-							@bos.Write(valueBytes, 0, valueBytes.Length);
+							bos.WriteByte((byte) ((int) (((uint) size) >> 24) & 0xff));
+							bos.WriteByte((byte) ((int) (((uint) size) >> 16) & 0xff));
+							bos.WriteByte((byte) ((int) (((uint) size) >> 8) & 0xff));
+							bos.WriteByte((byte) (size & 0xff));
+							bos.Write(valueBytes, 0, valueBytes.Length);
 						}
 					}
 				}
 				finally {
-					System.Threading.Monitor.Exit(stepperObject1);
+					System.Threading.Monitor.Exit(this);
 				}
 			} catch (IOException) {}
-			return @bos.ToArray();
+			return bos.ToArray();
 		}
 
 		/// <summary>
@@ -915,10 +890,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			}
 			String name;
 
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject0 = subs;
-			System.Threading.Monitor.Enter(stepperObject0);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				foreach (var sub in m_subPropertyList) {
 					name = sub.getName();
@@ -932,13 +904,10 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject0);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 
-			IList<Properties> subs2 = eProps.m_subPropertyList;
-			
-			var stepperObject1 = subs2;
-			System.Threading.Monitor.Enter(stepperObject1);
+			System.Threading.Monitor.Enter(eProps.m_subPropertyList);
 			try {
 				foreach (var sub in eProps.m_subPropertyList) {
 					if (!exists(sub.getName())) {
@@ -947,7 +916,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject1);
+				System.Threading.Monitor.Exit(eProps.m_subPropertyList);
 			}
 			return true;
 		}
@@ -978,10 +947,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 			props.Append(base.ToString());
 			props.Append(" ");
 
-			IList<Properties> subs = m_subPropertyList;
-
-			var stepperObject0 = subs;
-			System.Threading.Monitor.Enter(stepperObject0);
+			System.Threading.Monitor.Enter(m_subPropertyList);
 			try {
 				foreach (var sub in m_subPropertyList) {
 					props.Append(sub.getName());
@@ -990,7 +956,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				}
 			}
 			finally {
-				System.Threading.Monitor.Exit(stepperObject0);
+				System.Threading.Monitor.Exit(m_subPropertyList);
 			}
 
 			props.Append(" ");
