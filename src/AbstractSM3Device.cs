@@ -141,8 +141,7 @@ namespace seldelio.sm3
 			// Selector 10 asks 0xC084 for the device type; open uses 11 for the software version.
 			newCommand.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DEVICE_TYPE);
 			RemoteCommand response = this.writeCommandWaitForReponse(newCommand);
-			int value = response.readInt();
-			return (DeviceType) value;
+			return (DeviceType) response.readInt();
 		}
 
 		public virtual void writeFirmware(byte[] firmwareData)

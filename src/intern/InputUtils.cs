@@ -31,7 +31,7 @@ namespace seldelio.sm3.intern
 
 		public static string getInputType(DeviceType deviceType, int channelType, InputInfo[] inputInfos)
 		{
-		    if ((int) deviceType == (int) DeviceType.ANALOG)
+		    if (deviceType == DeviceType.ANALOG)
             {
                 switch (channelType)
                 {

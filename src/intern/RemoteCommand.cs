@@ -71,8 +71,7 @@ namespace seldelio.sm3.intern
 
         public void writeShort(short value)
         {
-            byte[] bytes = new byte[2];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             // A byte swap is needed only when the host's order differs from the chosen one.
             // Example: on a little-endian host in big-endian mode, 0x0102 is written as 01 02.
             if (BitConverter.IsLittleEndian == m_bigEndian)
@@ -85,8 +84,7 @@ namespace seldelio.sm3.intern
 
         public void writeInt(int value)
         {
-            byte[] bytes = new byte[4];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             if (BitConverter.IsLittleEndian == m_bigEndian)
             {
                 Array.Reverse(bytes);
@@ -96,8 +94,7 @@ namespace seldelio.sm3.intern
 
         public void writeUInt(uint value)
         {
-            byte[] bytes = new byte[4];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             if (BitConverter.IsLittleEndian == m_bigEndian)
             {
                 Array.Reverse(bytes);
@@ -107,8 +104,7 @@ namespace seldelio.sm3.intern
 
         public void writeLong(long value)
         {
-            byte[] bytes = new byte[8];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             if (BitConverter.IsLittleEndian == m_bigEndian)
             {
                 Array.Reverse(bytes);
@@ -118,8 +114,7 @@ namespace seldelio.sm3.intern
 
         public void writeULong(ulong value)
         {
-            byte[] bytes = new byte[8];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             if (BitConverter.IsLittleEndian == m_bigEndian)
             {
                 Array.Reverse(bytes);
@@ -129,8 +124,7 @@ namespace seldelio.sm3.intern
 
         public void writeFloat(Single value)
         {
-            byte[] bytes = new byte[4];
-            bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BitConverter.GetBytes(value);
             if (BitConverter.IsLittleEndian == m_bigEndian)
             {
                 Array.Reverse(bytes);

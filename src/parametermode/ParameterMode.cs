@@ -269,7 +269,6 @@ namespace seldelio.sm3.parametermode
             XmlElement xmlDirectoryEntries = xmlMeasurements.CreateElement(DIRECTORY_ENTRIES_ELEMENT_NAME);
             xmlDirectory.AppendChild(xmlDirectoryEntries);
 
-            int count = dict.Count;
             for (IEnumerator<String> iter = dict.Keys.GetEnumerator(); iter.MoveNext(); )
             {
                 String name = iter.Current;

@@ -328,10 +328,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_ASSEMBLY_OPTION);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_ASSEMBLY_OPTION);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return (HardwareAssemblyOption)index;
+            return (HardwareAssemblyOption)result.readInt();
         }
 
         public int getBacklightBrightness()
@@ -341,10 +340,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public int getBacklightTime()
@@ -354,10 +352,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public int getBatteryChargeCurrent()
@@ -367,10 +364,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_CURRENT);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_CURRENT);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public int getBatteryChargeState()
@@ -380,10 +376,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_STATE);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGE_STATE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public int getBatteryVoltage()
@@ -393,10 +388,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_VOLTAGE);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_VOLTAGE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         /// <summary>
@@ -428,10 +422,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         /// <summary>
@@ -512,8 +505,7 @@ namespace seldelio.sm3.productionmode
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
             rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_KEYPAD_CODE);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public String getName()
@@ -552,8 +544,7 @@ namespace seldelio.sm3.productionmode
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_SENSOR_PARAMETER);
             rc.writeInt(parameterIndex);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
-            return index;
+            return result.readInt();
         }
 
         public String getSerialNumber()
@@ -572,10 +563,9 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_SOFTWARE_VERSION);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_SOFTWARE_VERSION);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            String index = result.readUTF8String();
-            return index;
+            return result.readUTF8String();
         }
 
         public bool isBatteryCharging()
@@ -585,11 +575,10 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_GET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGER_ONOFF);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BATTERY_CHARGER_ONOFF);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            int index = result.readInt();
             // Any nonzero reply counts as charging.
-            return index != 0;
+            return result.readInt() != 0;
         }
 
         public void resetMinMax()
@@ -616,7 +605,7 @@ namespace seldelio.sm3.productionmode
                 throw new System.ArgumentOutOfRangeException("brightness");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BRIGHTNESS);
             rc.writeInt(brightness);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -632,7 +621,7 @@ namespace seldelio.sm3.productionmode
                 throw new System.ArgumentOutOfRangeException("time");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_BACKLIGHT_TIME);
             rc.writeInt(time);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -679,7 +668,7 @@ namespace seldelio.sm3.productionmode
                 throw new System.ArgumentOutOfRangeException("contrast");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_CONTRAST);
             rc.writeInt(contrast);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -691,7 +680,7 @@ namespace seldelio.sm3.productionmode
                 throw new InvalidOperationException("production mode not active");
             }
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_SET_DEVICE_PARAMETER);
-            rc.writeInt((int)DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DISPLAY_TEST_PATTERN);
+            rc.writeInt(DeviceParameterIDs.SELDELIO_SM3_MODULES_PCC_DEVICE_PARAMETER_DISPLAY_TEST_PATTERN);
             rc.writeInt((int)testPattern);
             m_device.writeCommandWaitForReponse(rc);
         }
@@ -882,8 +871,7 @@ namespace seldelio.sm3.productionmode
                 try
                 {
                     RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-                    String resultData = result.readUTF8String();
-                    return resultData;
+                    return result.readUTF8String();
                 }
                 catch (USBNotReadyException)
                 {

@@ -397,8 +397,8 @@ namespace seldelio.sm3.intern.archive.jcar
             // Content to process 
             byte[] crcProcessContent = new byte[m_tlvSection.Length + m_numberOfPaddingBytesHeader + m_content.Length];
             Array.Copy(m_tlvSection, 0, crcProcessContent, 0, m_tlvSection.Length);
-            Array.Copy(tmpPadding, 0, crcProcessContent, (int)m_tlvSection.Length, (int)m_numberOfPaddingBytesHeader);
-            Array.Copy(m_content, 0, crcProcessContent, (int)(m_tlvSection.Length + m_numberOfPaddingBytesHeader), (int)m_content.Length);
+            Array.Copy(tmpPadding, 0, crcProcessContent, m_tlvSection.Length, m_numberOfPaddingBytesHeader);
+            Array.Copy(m_content, 0, crcProcessContent, m_tlvSection.Length + m_numberOfPaddingBytesHeader, m_content.Length);
 
 
             crc32.ComputeHash(crcProcessContent);
@@ -428,13 +428,13 @@ namespace seldelio.sm3.intern.archive.jcar
             os.WriteInt((int)crc32.CrcValue);
 
             // write out tlv
-            os.Write(m_tlvSection, 0, (int)m_tlvSection.Length);
+            os.Write(m_tlvSection, 0, m_tlvSection.Length);
 
             // write out padding
-            os.Write(tmpPadding, 0, (int)m_numberOfPaddingBytesHeader);
+            os.Write(tmpPadding, 0, m_numberOfPaddingBytesHeader);
 
             // write out content
-            os.Write(m_content, 0, (int)m_content.Length);
+            os.Write(m_content, 0, m_content.Length);
             // Only flushes; the caller's stream is left open.
             os.Flush();
         }
@@ -799,7 +799,7 @@ namespace seldelio.sm3.intern.archive.jcar
             // compare with crc read while reading the file header
             m_crc32.ComputeHash(content);
             // CRC is 32 bit int
-            int calcCrc = (~(int)m_crc32.CrcValue) & -1;
+            int calcCrc = ~(int)m_crc32.CrcValue;
             if (calcCrc != m_readCrc)
             {
                 throw new ArchiverException(MessageFormat.Format(JCAR5Archive.MSG_INVALID_CRC, 

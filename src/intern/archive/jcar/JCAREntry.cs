@@ -173,7 +173,7 @@ namespace seldelio.sm3.intern.archive.jcar
             if (m_content != null)
             {
                 //TYPE = FILE
-                m_type = (ushort)JCARFileTypes.TYPE_FILE;
+                m_type = JCARFileTypes.TYPE_FILE;
 
                 System.IO.MemoryStream stream = new System.IO.MemoryStream();
                 StreamTools.copyStreams(m_content, stream);
@@ -191,7 +191,7 @@ namespace seldelio.sm3.intern.archive.jcar
             else
             {
                 //TYPE = DIRECTORY
-                m_type = (ushort)JCARFileTypes.TYPE_DIRECTORY;
+                m_type = JCARFileTypes.TYPE_DIRECTORY;
                 // A SortedList keeps children ordered by name, which fixes the order of the lookup
                 // table, the indices and the write order.
                 m_childEntries = new SortedList<string, JCAREntry>();

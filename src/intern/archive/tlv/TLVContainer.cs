@@ -281,14 +281,10 @@ namespace seldelio.sm3.intern.archive.tlv
 			}
             catch (IOException)
             {
-                Encoding utf8 = new ASCIIEncoding();
-                stringBytes = utf8.GetBytes(value);
+                Encoding ascii = new ASCIIEncoding();
+                stringBytes = ascii.GetBytes(value);
             }
-            int size = stringBytes.Length;
-            byte[] buffer = new byte[size];
-            System.Array.Copy(stringBytes, 0, buffer, 0, size);
-			
-            add(typeId, buffer);
+            add(typeId, stringBytes);
 		}
 
 		/// <summary>

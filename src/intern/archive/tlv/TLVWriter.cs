@@ -80,7 +80,7 @@ namespace seldelio.sm3.intern.archive.tlv
             dos.WriteShort(FORMAT_MINOR);
             dos.WriteInt(fileSize);
             dos.WriteInt(fileSize ^ -1);
-            int crcValue = (int)crc.CrcValue & unchecked((int)0XFFFFFFFF);
+            int crcValue = (int)crc.CrcValue;
             dos.WriteInt(crcValue);
 			dos.Write(tlvSection, 0, tlvSection.Length);
             dos.Flush();
@@ -104,7 +104,7 @@ namespace seldelio.sm3.intern.archive.tlv
             jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(FORMAT_MINOR)));
             jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize)));
             jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize ^ -1)));
-            int crcValue = (int)crc.CrcValue & unchecked((int)0XFFFFFFFF);
+            int crcValue = (int)crc.CrcValue;
             jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(crcValue)));
             jctf.AddRange(tlvSection);
             return jctf.ToArray();

@@ -508,7 +508,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 					return (float) value;
 				}
 				if (value != null && !value.ToString().Equals("")) {
-					return (float) Single.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+					return Single.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
@@ -532,7 +532,7 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 					return (double) value;
 				}
 				if (value != null && !value.ToString().Equals("")) {
-					return (Double) Double.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
+					return Double.Parse(value.ToString(), ILOG.J2CsMapping.Util.NumberFormatProvider.NumberFormat);
 				}
 				
 			}
