@@ -365,12 +365,12 @@ namespace seldelio.sm3.parametermode
                 Array.Reverse(data);
             }
 
-            int unused = 8;
-            int max = unused + BitConverter.ToInt32(data, 0);
+            int offset = 8;
+            int max = offset + BitConverter.ToInt32(data, 0);
             // Accepts payload lengths from 1 to 9992 bytes. A zero, negative or larger length
             // fails with CommandFailedException. Example: a length of 300 gives max = 308, the
             // number of bytes read next.
-            if (max < unused + 1 || max > 10000) /* aktuelle testsettings 5 + 16 =21, 255=325 */
+            if (max < offset + 1 || max > 10000) /* aktuelle testsettings 5 + 16 =21, 255=325 */
             {
                 throw new CommandFailedException();
             }
@@ -382,7 +382,7 @@ namespace seldelio.sm3.parametermode
             UInt32 referenceCrc = BitConverter.ToUInt32(data, 4);
 
             var crc = new Crc32();
-            crc.ComputeHash(data, unused, max - unused);
+            crc.ComputeHash(data, offset, max - offset);
             
             if (referenceCrc != crc.CrcValue)
             {
@@ -394,19 +394,19 @@ namespace seldelio.sm3.parametermode
             m_driverConfigurationData = null;
 
             // The payload is a list of records: a 2-byte big-endian id, a 2-byte big-endian
-            // length, then that many bytes. Id 0xFFFF ends the list early. unused is moved past
+            // length, then that many bytes. Id 0xFFFF ends the list early. offset is moved past
             // the data before the switch, so unknown ids are skipped without breaking the walk.
-            while (unused < max)
+            while (offset < max)
             {
                 // C# evaluates operands left to right, so the first byte read becomes the high
                 // byte of the id.
-                ushort parameter = (ushort)((data[unused++] << 8) | data[unused++]);
+                ushort parameter = (ushort)((data[offset++] << 8) | data[offset++]);
                 if (parameter == 0xffff)
                 {
                     break;
                 }
 
-                ushort parameterLen = (ushort)((data[unused++] << 8) | data[unused++]);
+                ushort parameterLen = (ushort)((data[offset++] << 8) | data[offset++]);
                 // A zero-length record carries no value; the matching field keeps its previous
                 // value.
                 if (parameterLen == 0)
@@ -415,8 +415,8 @@ namespace seldelio.sm3.parametermode
                 }
 
                 RemoteCommand parameterData = new RemoteCommand(0);
-                parameterData.setData(data, unused, parameterLen);
-                unused += parameterLen;
+                parameterData.setData(data, offset, parameterLen);
+                offset += parameterLen;
 
                 switch (parameter)
                 {
@@ -959,8 +959,8 @@ namespace seldelio.sm3.parametermode
                 {
                     UInt32 maxSensors = UInt32.Parse(xmlMaxCountSensors.InnerText);
 
-                    // The limits follow the connected device's version, not the XML. DEVICE_SM_V1
-                    // allows up to 2 sensors and DEVICE_B_V1 up to 4. Any other version has no
+                    // The limits follow the connected device's version, not the XML. ANALOG
+                    // allows up to 2 sensors and CAN up to 4. Any other version has no
                     // upper bound here, and 0 is rejected for all.
                     if (maxSensors > MAX_ANALOG_SENSORS && m_deviceVersion == (byte)DeviceType.ANALOG)
                     {
@@ -1002,8 +1002,8 @@ namespace seldelio.sm3.parametermode
                 {
                     UInt32 maxChannels = UInt32.Parse(xmlMaxCountChannels.InnerText);
 
-                    // Same scheme for channels per sensor: at most 2 for DEVICE_SM_V1 and 4 for
-                    // DEVICE_B_V1.
+                    // Same scheme for channels per sensor: at most 2 for ANALOG and 4 for
+                    // CAN.
                     if (maxChannels > MAX_CHANNELS_PER_ANALOG_SENSOR && m_deviceVersion == (byte)DeviceType.ANALOG)
                     {
                         throw new ArgumentException("analog device maximal channels per sensor parameter to large: " + maxChannels

@@ -74,11 +74,11 @@ namespace seldelio.sm3.productionmode
                 return;
             }
 
-            byte[] temp = m_device.readPartition(PartitionType.FACTORY_SETTINGS, eol);
+            byte[] record = m_device.readPartition(PartitionType.FACTORY_SETTINGS, eol);
             // The stored CRC sits at offset 4 and covers only the body, not the 8-byte header.
-            uint crc32 = System.BitConverter.ToUInt32(temp, 4);
+            uint crc32 = System.BitConverter.ToUInt32(record, 4);
             Crc32 crc = new Crc32();
-            crc.ComputeHash(temp, address, eol - address);
+            crc.ComputeHash(record, address, eol - address);
             if (crc32 != crc.CrcValue)
             {
                 // inconsistant => assume no data in flash
@@ -87,23 +87,23 @@ namespace seldelio.sm3.productionmode
 
             while (address < eol)
             {
-                int tag = (temp[address] & 0x00FF) << 8 | (temp[address + 1] & 0x00FF);
+                int tag = (record[address] & 0x00FF) << 8 | (record[address + 1] & 0x00FF);
                 // 0xFFFF marks the end of the written data, even if eol lies further on.
                 if (tag == 0xFFFF)
                 {
                     break;
                 }
                 address += 2;
-                int valueLength = (temp[address] & 0x00FF) << 8 | (temp[address + 1] & 0x00FF);
+                int valueLength = (record[address] & 0x00FF) << 8 | (record[address + 1] & 0x00FF);
                 address += 2;
                 String value;
                 // A zero-length value advances only past the 4-byte header, and the field keeps
                 // its current value.
                 if (valueLength != 0)
                 {
-                    byte[] temp2 = new byte[valueLength];
-                    System.Array.Copy(temp, address, temp2, 0, valueLength);
-                    value = System.Text.Encoding.UTF8.GetString(temp2);
+                    byte[] valueBytes = new byte[valueLength];
+                    System.Array.Copy(record, address, valueBytes, 0, valueLength);
+                    value = System.Text.Encoding.UTF8.GetString(valueBytes);
                     // The address moves past the value before the switch, so unknown tags are
                     // skipped without breaking the walk.
                     address += valueLength;
@@ -173,7 +173,7 @@ namespace seldelio.sm3.productionmode
                             m_introText[12] = value;
                             break;
                         case FactorySettingTags.SELDELIO_SM3_MODULES_PCC_FACTORY_SETTING_TAG_INTRO_IMAGE:
-                            m_introImage = temp2;
+                            m_introImage = valueBytes;
                             break;
                     }
                 }
@@ -276,21 +276,21 @@ namespace seldelio.sm3.productionmode
                 // Rewinding and writing 8 bytes overwrites the placeholders without changing the
                 // stream length.
                 buffer.Position = 0;
-                byte[] length2 = System.BitConverter.GetBytes(length);
+                byte[] fieldBytes = System.BitConverter.GetBytes(length);
                 if (!System.BitConverter.IsLittleEndian)
                 {
-                    System.Array.Reverse(length2);
+                    System.Array.Reverse(fieldBytes);
                 }
-                buffer.Write(length2, 0, 4);
+                buffer.Write(fieldBytes, 0, 4);
                 Crc32 crc = new Crc32();
                 crc.ComputeHash(tlvValue, 8, length);
                 // The CRC is stored little-endian, like the length.
-                length2 = System.BitConverter.GetBytes(crc.CrcValue);
+                fieldBytes = System.BitConverter.GetBytes(crc.CrcValue);
                 if (!System.BitConverter.IsLittleEndian)
                 {
-                    System.Array.Reverse(length2);
+                    System.Array.Reverse(fieldBytes);
                 }
-                buffer.Write(length2, 0, 4);
+                buffer.Write(fieldBytes, 0, 4);
                 // The array is taken again because the earlier copy still has zero placeholders.
                 tlvValue = buffer.ToArray();
 
@@ -443,19 +443,19 @@ namespace seldelio.sm3.productionmode
             RemoteCommand rc = new RemoteCommand(RemoteCommandIDs.COMMAND_READ_DISPLAY_VALUE);
             rc.writeInt(channelType);
             RemoteCommand result = m_device.writeCommandWaitForReponse(rc);
-            ushort size = result.readUShort();
-            String value = result.readUTF8String(size);
-            ushort size2 = result.readUShort();
-            String unit = result.readUTF8String(size2);
+            ushort valueLength = result.readUShort();
+            String value = result.readUTF8String(valueLength);
+            ushort unitLength = result.readUShort();
+            String unit = result.readUTF8String(unitLength);
 
             // Bit 0x40 of this byte marks a negative value, and the remaining bits give the number
             // of decimal places. For example, "12345" with flag 0x42 becomes "-123.45".
-            Byte temp = result.readByte();
-            bool negative = (temp & 0x40) != 0;
-            temp = (byte)(temp & 0xBF);
-            if (temp > 0)
+            Byte decimals = result.readByte();
+            bool negative = (decimals & 0x40) != 0;
+            decimals = (byte)(decimals & 0xBF);
+            if (decimals > 0)
             {
-                int index = value.Length - temp;
+                int index = value.Length - decimals;
                 value = value.Substring(0, index) + "." + value.Substring(index);
             }
             if (negative)

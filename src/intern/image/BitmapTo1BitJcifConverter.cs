@@ -20,8 +20,8 @@ namespace seldelio.sm3.intern.image {
             }
 
             // Rounds up, so height 20 gives 3 bands and a 130-wide image needs 390 data bytes.
-            var bitmapHeightInPixelPairs = height % 8 == 0 ? height/8 : height/8 + 1;
-            var bitmapSize = width*bitmapHeightInPixelPairs;
+            var bitmapHeightInBands = height % 8 == 0 ? height/8 : height/8 + 1;
+            var bitmapSize = width*bitmapHeightInBands;
             var bitmapData = new byte[bitmapSize];
 
             for(int y = 0; y < height; y++) {

@@ -592,13 +592,13 @@ namespace seldelio.sm3.intern.archive.jcar
                 m_creationDate = DateTime.Now;
             }
 
-            IProperties properties1 = properties.getProperties(JCARConstants.STR_PROPERTY_NODE_PROPERTIES);
-            if (properties1 != null)
+            IProperties tlvProperties = properties.getProperties(JCARConstants.STR_PROPERTY_NODE_PROPERTIES);
+            if (tlvProperties != null)
             {
 
                 // A property name that is not known throws ArchiverException; only FormatException
                 // is caught and ignored for an entry.
-                foreach (KeyValuePair<string, object> key in properties1)
+                foreach (KeyValuePair<string, object> key in tlvProperties)
                 {
                     try
                     {

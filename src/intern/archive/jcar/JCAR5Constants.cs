@@ -11,7 +11,7 @@ namespace seldelio.sm3.intern.archive.jcar
 
 
         /// <summary>
-        /// MAGIC contains 'jcar' = [ 6a, 63, 61, 72 ]. The use of magic bytes in JCAR archive is for
+        /// MAGIC contains 'JCAR' = [ 4a, 43, 41, 52 ]. The use of magic bytes in JCAR archive is for
         /// determining the fileformat without the file extension.
         /// </summary>
         public static readonly int JCAR_MAGIC = 1245921618;

@@ -156,17 +156,17 @@ namespace seldelio.sm3.intern.archive.tlv
 		public void add(int typeId, long value)
 		{
 			checkTypeIdSize(typeId);
-            byte[] intBytes = new byte[8];
+            byte[] longBytes = new byte[8];
 			int l = 0;
-			intBytes[l++] = (byte)((value >> 56) & 0xFF);
-			intBytes[l++] = (byte)((value >> 48) & 0xFF);
-			intBytes[l++] = (byte)((value >> 40) & 0xFF);
-			intBytes[l++] = (byte)((value >> 32) & 0xFF);
-			intBytes[l++] = (byte)((value >> 24) & 0xFF);
-			intBytes[l++] = (byte)((value >> 16) & 0xFF);
-			intBytes[l++] = (byte)((value >> 8) & 0xFF);
-			intBytes[l++] = (byte)(value & 0xFF);
-			add(typeId, intBytes);
+			longBytes[l++] = (byte)((value >> 56) & 0xFF);
+			longBytes[l++] = (byte)((value >> 48) & 0xFF);
+			longBytes[l++] = (byte)((value >> 40) & 0xFF);
+			longBytes[l++] = (byte)((value >> 32) & 0xFF);
+			longBytes[l++] = (byte)((value >> 24) & 0xFF);
+			longBytes[l++] = (byte)((value >> 16) & 0xFF);
+			longBytes[l++] = (byte)((value >> 8) & 0xFF);
+			longBytes[l++] = (byte)(value & 0xFF);
+			add(typeId, longBytes);
 		}
 
 		/// <summary>
