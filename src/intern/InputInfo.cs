@@ -5,18 +5,18 @@ namespace seldelio.sm3.intern
 	    public UnitType unitType { get; private set; }
 	    public float minValue { get; private set; }
 	    public float maxValue { get; private set; }
-	    public float sfValue { get; private set; }
-	    public float stValue { get; private set; }
+	    public float scaleValue { get; private set; }
+	    public float offsetValue { get; private set; }
 	    public float afValue { get; private set; }
 	    public float atValue { get; private set; }
 
-	    public InputInfo( UnitType unitType, float minValue, float maxValue, float sfValue, float stValue, float afValue, float atValue )
+	    public InputInfo( UnitType unitType, float minValue, float maxValue, float scaleValue, float offsetValue, float afValue, float atValue )
 	    {
 	        this.unitType = unitType;
 	        this.minValue = minValue;
 	        this.maxValue = maxValue;
-	        this.sfValue = sfValue;
-	        this.stValue = stValue;
+	        this.scaleValue = scaleValue;
+	        this.offsetValue = offsetValue;
 	        this.afValue = afValue;
 	        this.atValue = atValue;
 	    }

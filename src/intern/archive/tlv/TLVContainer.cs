@@ -570,14 +570,14 @@ namespace seldelio.sm3.intern.archive.tlv
                 m_currentTypeByteLength = 2;
                 for(int i = 0; i < length - 2; )
                 {
-                    int type = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) << 8 | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
+                    int type = ((tlvData[i++])&0xFF) << 8 | (tlvData[i++])&0xFF;
                     if(type == TLV_SECTION_TERMINATION_2)
                     {
                         break;
                     } 
 
                     checkRemaining(2, length - i);
-                    int entryLength = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) << 8 | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
+                    int entryLength = ((tlvData[i++])&0xFF) << 8 | (tlvData[i++])&0xFF;
                     if(entryLength > 0)
                     {
                         checkRemaining(entryLength, length - i);
@@ -601,14 +601,14 @@ namespace seldelio.sm3.intern.archive.tlv
                 m_currentTypeByteLength = 1;
                 for(int i = 0; i < length - 2; )
                 {
-                    int type = ((tlvData[i++])&TLV_SECTION_TERMINATION_1);
+                    int type = ((tlvData[i++])&0xFF);
                     if(type == TLV_SECTION_TERMINATION_1)
                     {
                         break;
                     } 
 
                     checkRemaining(2, length - i);
-                    int entryLength = ((tlvData[i++])&TLV_SECTION_TERMINATION_1) << 8 | (tlvData[i++])&TLV_SECTION_TERMINATION_1;
+                    int entryLength = ((tlvData[i++])&0xFF) << 8 | (tlvData[i++])&0xFF;
                     if(entryLength > 0)
                     {
                         checkRemaining(entryLength, length - i);
@@ -640,7 +640,7 @@ namespace seldelio.sm3.intern.archive.tlv
 			{
 				sb.Append(i);
 				sb.Append("\t: ");
-				int b = byteData[i] & TLV_SECTION_TERMINATION_1;
+				int b = byteData[i] & 0xFF;
 				if (b < 16)
 				{
 					sb.Append(0);
