@@ -925,15 +925,15 @@ namespace seldelio.sm3.intern.archive.jcar
             // Parses one entry and its subtree in depth-first order; directories call this
             // recursively once for each child.
             DataInputStream dataReader = new DataInputStream(inputStream);
-            short revertedMagic = dataReader.ReadShort();
-            short revertedHeaderSize = dataReader.ReadShort();
+            short complementedHeaderSize = dataReader.ReadShort();
+            short headerSize = dataReader.ReadShort();
             // The first short must be the bitwise complement of the second.
-            if (~revertedMagic != revertedHeaderSize)
+            if (~complementedHeaderSize != headerSize)
             {
 
                 // check the offset read with the expected value
                 throw new ArchiverException(MessageFormat.Format(JCAR5Archive.MSG_ARCHIVE_MISMATCH_HEADER_SIZE, new Object[]
-                    {~revertedMagic, revertedHeaderSize}));
+                    {~complementedHeaderSize, headerSize}));
             }
 
             // Entry header size, which is not used.

@@ -474,13 +474,13 @@ namespace seldelio.sm3.intern.archive.jcar
             // HEADER : FILE INDEX
             dos.WriteShort(m_fileIndex);
             // HEADER : TYPE + COMPRESSION + CREATION DATE
-            System.UInt16 extendedDate = 0;
-            extendedDate |= m_type;
+            System.UInt16 typeAttributes = 0;
+            typeAttributes |= m_type;
             if (m_compress)
             {
-                extendedDate |= JCARFileTypes.DATA_COMPRESSED;
+                typeAttributes |= JCARFileTypes.DATA_COMPRESSED;
             }
-            dos.WriteShort(extendedDate);
+            dos.WriteShort(typeAttributes);
             // HEADER : 16 Bit date
             dos.WriteShort(create16BitDate(m_creationDate));
 

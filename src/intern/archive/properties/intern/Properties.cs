@@ -337,16 +337,15 @@ namespace seldelio.sm3.intern.archive.properties.intern {
 				if (value is IList) {
 					IEnumerator i = ((IList) value).GetEnumerator();
 					StringBuilder list = new StringBuilder();
-					// Despite its name, first is true once one element has been written, and from
-					// then on a ", " separator is added before each element.
-					bool first = false;
+					// From the second element on, a ", " separator is added before each element.
+					bool written = false;
 					i.Reset();
 					while (i.MoveNext()) {
-						if (first) {
+						if (written) {
 							list.Append(", ");
 						}
 						else {
-							first = true;
+							written = true;
 						}
 						list.Append(i.Current);
 					}
