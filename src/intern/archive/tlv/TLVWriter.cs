@@ -10,7 +10,6 @@ namespace seldelio.sm3.intern.archive.tlv
 	using seldelio.sm3.intern.archive.fileformat.archive;
 	using IProperties = seldelio.sm3.intern.archive.properties.IProperties;
     using System;
-    using System.Net;
     using seldelio.sm3.intern.archive.fileformat;
 
     /// <summary>
@@ -93,20 +92,9 @@ namespace seldelio.sm3.intern.archive.tlv
 		/// <exception cref="IOException"> if an IO exception occurs. </exception>
         public static byte[] createTLV(IProperties properties)
         {
-            List<byte> jctf = new List<byte>();
-            byte[] tlvSection = createTLVSection(properties);
-            int fileSize = HEADER_FILE_SIZE + tlvSection.Length;
-            Crc32 crc = new Crc32();
-            crc.ComputeHash(tlvSection);
-            // Header fields are big-endian, as DataOutputStream writes them in the stream overload.
-            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(JCTF_MAGIC)));
-			jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(FORMAT_MAJOR)));
-            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(FORMAT_MINOR)));
-            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize)));
-            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(fileSize ^ -1)));
-            int crcValue = (int)crc.CrcValue;
-            jctf.AddRange(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(crcValue)));
-            jctf.AddRange(tlvSection);
+            // The stream overload writes the header, so both overloads give the same bytes.
+            MemoryStream jctf = new MemoryStream();
+            createTLV(jctf, properties);
             return jctf.ToArray();
         }
 
